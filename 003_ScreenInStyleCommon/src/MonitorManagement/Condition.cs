@@ -1,0 +1,10 @@
+namespace ScreenInStyleCommon.MonitorManagement;
+
+/// <summary>
+/// Two-state switch value.
+/// </summary>
+public enum Condition
+{
+    Off,
+    On,
+}

@@ -1,0 +1,25 @@
+using Newtonsoft.Json;
+
+namespace ScreenInStyleCommon.MonitorManagement;
+
+/// <summary>
+/// Display-only names are excluded from JSON; identity is persisted through Serial and Product.
+/// </summary>
+public interface IMonitor
+{
+    string Serial { get; }
+    string Product { get; }
+
+    [JsonIgnore]
+    string DisplayProduct { get; }
+
+    [JsonIgnore]
+    string IdentifiableName { get; }
+
+    bool IsSameMonitor(IMonitor monitor);
+
+    /// <summary>
+    /// Same product with this <see cref="IMonitor"/>？
+    /// </summary>
+    bool IsSameProduct(IMonitor monitor);
+}

@@ -1,0 +1,13 @@
+using ScreenInStyle.Common;
+
+namespace ScreenInStyle.Controllers
+{
+    public class SuppressChecker : ISuppressChecker
+    {
+        /// <summary>
+        /// Evaluated on every read, so it reflects whether settings or the update wizard is open at
+        /// that moment.
+        /// </summary>
+        public bool IsSuppressed => App.appController.windowController.isSetting() || App.appController.softwareUpdateWizardManager.IsWizardActive;
+    }
+}

@@ -1,0 +1,10 @@
+using System.Drawing;
+
+namespace ScreenInStyle.Slicer;
+
+/// <summary>
+/// Payloads for the drag lifecycle events that SlicerService subscribes to.
+/// </summary>
+internal record WindowDragStartedEventArgs(IWindow Window);
+internal record WindowMovedEventArgs(IWindow Window, Point Position);
+internal record WindowDragEndedEventArgs(IWindow Window);

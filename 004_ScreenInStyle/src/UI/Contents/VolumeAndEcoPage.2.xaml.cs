@@ -1,0 +1,13 @@
+using ScreenInStyle.MonitorManagement;
+using ScreenInStyle.MonitorManagement.ExtendedFunction;
+using ScreenInStyle.UI.Common;
+
+namespace ScreenInStyle.UI.Contents
+{
+    /// <summary>
+    /// ボリュームとエコビュー・ＡＩオプティマイザの画面。
+    /// </summary>
+    public partial class VolumeAndEcoPage : SisContentPage
+    {
+    }
+}
