@@ -1,5 +1,5 @@
 using System;
-using ScreenInStyleCommon.ZenlaLio.EmcTypes;
+using static ScreenInStyleCommon.ZenlaLio.EmcTypes;
 
 namespace ScreenInStyleCommon.MonitorManagement;
 public record AutoEcoViewDetail3Point(uint MaxPointBrightness, AutoEcoViewAmbientLightLevel MaxPointAmbientLightLevel, uint MinPointBrightness, AutoEcoViewAmbientLightLevel MinPointAmbientLightLevel, uint InflectionPointBrightness, uint InflectionPointAmbientLight) : AutoEcoViewDetailSettings
