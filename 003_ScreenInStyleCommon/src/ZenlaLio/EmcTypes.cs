@@ -96,6 +96,14 @@ public class EmcTypes
         /// <summary>
         /// Marks a value with no known mode; the enum's other values run upward from 0.
         /// </summary>
-        Undefined = -1
+        Undefined = -1,
+        // Names the monitor-control callers use for the same modes.
+        Off = Undefined,
+        UnknownContrastMode = Undefined,
+        FreeSetting = Custom,
+        Srgb = sRGB,
+        SrgbVideo = sRGB,
+        Hdtv = Rec709,
+        DICOM = DicomCB
     }
 }
