@@ -33,5 +33,31 @@ namespace ZenlaLio
                     throw new ArgumentOutOfRangeException(nameof(mode));
             }
         }
+
+        /// <summary>
+        /// Colour modes whose brightness auto EcoView may drive: the user modes and the preset
+        /// picture modes.
+        /// </summary>
+        public static bool IsAutoEcoViewAvailable(this Emc.FineContrast mode)
+        {
+            return mode is Emc.FineContrast.User1 or Emc.FineContrast.User2 or Emc.FineContrast.Paper or Emc.FineContrast.Text
+                or Emc.FineContrast.Movie or Emc.FineContrast.Game or Emc.FineContrast.Picture or Emc.FineContrast.CINEMA;
+        }
+
+        public static bool IsContrastAdjustable(this Emc.FineContrast mode)
+        {
+            return mode is Emc.FineContrast.User1 or Emc.FineContrast.User2 or Emc.FineContrast.Text or Emc.FineContrast.Movie;
+        }
+
+        public static bool IsColorTemperatureAdjustable(this Emc.FineContrast mode)
+        {
+            return mode is Emc.FineContrast.User1 or Emc.FineContrast.User2 or Emc.FineContrast.Paper or Emc.FineContrast.Text
+                or Emc.FineContrast.Movie or Emc.FineContrast.Game or Emc.FineContrast.Picture or Emc.FineContrast.CINEMA;
+        }
+
+        public static bool IsGammaAdjustable(this Emc.FineContrast mode)
+        {
+            return mode is Emc.FineContrast.User1 or Emc.FineContrast.User2 or Emc.FineContrast.Movie or Emc.FineContrast.Game;
+        }
     }
 }
