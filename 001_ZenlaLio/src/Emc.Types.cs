@@ -136,7 +136,7 @@ namespace ZenlaLio
         public enum FCFunction
         {
             AutoEcoViewAdjustable = 0,
-            EcoViewOptimizerAdjustable = 1,
+            EcoViewOptimizerAdjustable = 5,
         }
 
         public enum RGBSelector
