@@ -5,7 +5,7 @@ using ScreenInStyle.AutoColorMode.Setting;
 using ScreenInStyle.Common;
 using ScreenInStyle.MonitorManagement;
 using ZenlaLio.Core;
-using ZenlaLio.Emc;
+using static ZenlaLio.Emc;
 using NLog;
 
 namespace ScreenInStyle.AutoColorMode

@@ -1,7 +1,6 @@
 using ScreenInStyle.MonitorManagement;
 
 using ScreenInStyleCommon;
-using ScreenInStyleCommon.Services;
 
 namespace ScreenInStyle.Hotkey
 {

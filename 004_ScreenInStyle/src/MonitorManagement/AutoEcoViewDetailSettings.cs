@@ -1,9 +1,7 @@
 using System.Text.Json.Serialization;
-using ZenlaLio.Emc;
+using static ZenlaLio.Emc;
 
 namespace ScreenInStyle.MonitorManagement;
-
-public abstract record AutoEcoViewDetailSettings;
 
 /// <summary>
 /// Type is computed with no backing field, so it is not part of the constructor or of record
@@ -17,4 +15,15 @@ public record AutoEcoViewDetail3Point(
   uint InflectionPointBrightness,
   uint InflectionPointAmbientLight) : AutoEcoViewDetailSettings {
   public AutoEcoViewType Type => AutoEcoViewType.T_3Points;
+}
+
+/// <summary>
+/// Two-point curve: a bright anchor and a dark anchor, each brightness with its ambient light.
+/// </summary>
+public record AutoEcoViewDetailVer2(
+  uint BrightPointBrightness,
+  uint BrightPointAmbientLight,
+  uint DarkPointBrightness,
+  uint DarkPointAmbientLight) : AutoEcoViewDetailSettings {
+  public AutoEcoViewType Type => AutoEcoViewType.Version2;
 }

@@ -1,5 +1,5 @@
 using ZenlaLio;
-using ZenlaLio.Emc;
+using static ZenlaLio.Emc;
 
 using ScreenInStyle.AppSettings.Capability;
 using ScreenInStyle.Common;

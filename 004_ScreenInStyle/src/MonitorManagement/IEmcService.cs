@@ -1,6 +1,6 @@
 #nullable enable
 
-using ZenlaLio.Emc;
+using static ZenlaLio.Emc;
 using Microsoft.Extensions.Logging;
 using ScreenInStyle.AppSettings.Capability;
 
@@ -50,7 +50,7 @@ public interface IEmcService
     /// </summary>
     /// <param name="index">製品情報（構造体）配列の添字</param>
     /// <returns>機器シリアル番号と製品コードのタプル</returns>
-    (string serial, string product) GetSerialProduct(uint index);
+    (string Serial, string Product) GetSerialProduct(uint index);
 
     /// <summary>
     /// 現在の表示状態で操作可能な入力信号制御パラメータのうち全ての入力パラメータを保存し対象モードの設定は終了する。
@@ -295,7 +295,7 @@ public interface IEmcService
     /// <param name="serial">機器シリアル番号</param>
     /// <param name="product">機器の製品コード</param>
     /// <returns>取得できるコントラスト値</returns>
-    (uint min, uint max, uint step) GetContrastRangeForStep(string serial, string product);
+    (uint Min, uint Max, uint Step) GetContrastRangeForStep(string serial, string product);
 
     /// <summary>
     /// ステップ値によるコントラストを取得
@@ -402,7 +402,7 @@ public interface IEmcService
     /// <param name="serial">機器シリアル番号</param>
     /// <param name="product">機器の製品コード</param>
     /// <returns>利用可能な色強度（ゲイン）の範囲の配列</returns>
-    (int MinGain, int MaxGain) GetGainRange(string serial, string product);
+    (int Min, int Max) GetGainRange(string serial, string product);
 
     /// <summary>
     /// 色強度（ゲイン）設定を取得する
@@ -770,7 +770,7 @@ public interface IEmcService
     /// <param name="serial">機器シリアル番号</param>
     /// <param name="product">機器の製品コード</param>
     /// <param name="ports">入力端子</param>
-    IEnumerable<(InputPort port, string port_name)> GetPortNames(string serial, string product, IEnumerable<InputPort> ports);
+    IEnumerable<(InputPort Port, string Name)> GetPortNames(string serial, string product, IEnumerable<InputPort> ports);
 
     /// <summary>
     /// 輝度特性をカーブで計測したモニタなら<see cref="BrightnessCurveType.Curve"/>、そうでなければ<see cref="BrightnessCurveType.Linear"/>を返します。
@@ -828,7 +828,7 @@ public interface IEmcService
     /// <param name="product">機器の製品コード</param>
     /// <param name="mode">分割表示モード</param>
     /// <returns>分割表示の詳細設定</returns>
-    (SplitDisplaySettings, IEnumerable<InputPort> ports) GetSplitDisplaySettings(string serial, string product, SplitDisplayMode mode);
+    (SplitDisplaySettings Settings, IEnumerable<InputPort> Ports) GetSplitDisplaySettings(string serial, string product, SplitDisplayMode mode);
 
     /// <summary>
     /// 分割表示の詳細設定を設定する

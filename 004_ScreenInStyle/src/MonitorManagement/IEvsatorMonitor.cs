@@ -1,5 +1,5 @@
 using ScreenInStyle.AppSettings.Capability;
-using ZenlaLio.Emc;
+using static ZenlaLio.Emc;
 
 namespace ScreenInStyle.MonitorManagement;
 
@@ -204,7 +204,7 @@ public interface IEvsatorMonitor : IMonitor, IGeneralMonitor
     /// Brightnessの最小値、最大値を取得します。
     /// </summary>
     /// <returns>Brightnessの最小値、最大値の配列</returns>
-    (uint, uint) BrightnessRange { get; }
+    (uint Min, uint Max) BrightnessRange { get; }
     /// <summary>
     /// パーセント表示の輝度を設定もしくはその取得します。
     /// </summary>
@@ -222,7 +222,7 @@ public interface IEvsatorMonitor : IMonitor, IGeneralMonitor
     /// Contarsetの最小値、最大値、ステップの範囲を取得します。
     /// </summary>
     /// <returns>Contrastの最小値、最大値、ステップの配列</returns>
-    (uint, uint, uint) ContrastRangeForStep { get; }
+    (uint Min, uint Max, uint Step) ContrastRangeForStep { get; }
     /// <summary>
     /// パーセント表示のコントラストを設定もしくはその取得します。
     /// </summary>
@@ -263,7 +263,7 @@ public interface IEvsatorMonitor : IMonitor, IGeneralMonitor
     /// <summary>
     /// 利用可能な色強度（ゲイン）の範囲の配列を取得します。
     /// </summary>
-    (int, int) GainRange { get; }
+    (int Min, int Max) GainRange { get; }
     /// <summary>
     /// 色強度（ゲイン）を設定または取得します。
     /// </summary>

@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using NLog;
 using ScreenInStyle.Common;
+using ScreenInStyle.AppSettings.Capability;
 
 namespace ScreenInStyle.MonitorManagement
 {

@@ -1,5 +1,5 @@
 using ZenlaLio;
-using ZenlaLio.Emc;
+using static ZenlaLio.Emc;
 using ZenlaLio.MInfo2;
 using NLog;
 using System.Collections.Concurrent;

@@ -1,3 +1,5 @@
+using ScreenInStyle.AppSettings.Capability;
+
 namespace ScreenInStyle.MonitorManagement
 {
 	public static class USBPowerDeliveryTypeExtension

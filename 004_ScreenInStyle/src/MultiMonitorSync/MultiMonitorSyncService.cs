@@ -3,7 +3,7 @@ using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using ZenlaLio;
-using ZenlaLio.Emc;
+using static ZenlaLio.Emc;
 using NLog;
 using ScreenInStyle.AppSettings;
 using ScreenInStyle.Common;

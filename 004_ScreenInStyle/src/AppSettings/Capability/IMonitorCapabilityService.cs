@@ -1,3 +1,5 @@
+using ScreenInStyle.MonitorManagement;
+
 namespace ScreenInStyle.AppSettings.Capability;
 
 /// <summary>

@@ -1,6 +1,7 @@
 using System.Text;
 using Microsoft.Maui.Storage;
 using Newtonsoft.Json;
+using ScreenInStyle.MonitorManagement;
 
 namespace ScreenInStyle.AppSettings.Capability;
 

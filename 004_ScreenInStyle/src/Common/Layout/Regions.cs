@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Drawing;
+using Point = System.Drawing.Point;
 
 namespace ScreenInStyle.Common.Layout
 {

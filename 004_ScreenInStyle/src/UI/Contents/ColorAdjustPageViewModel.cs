@@ -1,7 +1,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ZenlaLio;
-using ZenlaLio.Emc;
+using static ZenlaLio.Emc;
 using Microsoft.Maui.Dispatching;
 using ScreenInStyle.AppSettings.Capability;
 using ScreenInStyle.MonitorManagement;

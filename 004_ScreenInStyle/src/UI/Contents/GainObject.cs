@@ -1,6 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using ZenlaLio.Colour;
-using ZenlaLio.Emc;
+using static ZenlaLio.Emc;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 

@@ -1,7 +1,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ZenlaLio;
-using ZenlaLio.Emc;
+using static ZenlaLio.Emc;
 using Microsoft.Maui.Controls;
 using NLog;
 using ScreenInStyle.MonitorManagement;

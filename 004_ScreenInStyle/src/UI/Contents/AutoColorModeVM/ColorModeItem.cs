@@ -1,4 +1,4 @@
-using ZenlaLio.Emc;
+using static ZenlaLio.Emc;
 
 namespace ScreenInStyle.UI.Contents.AutoColorModeVM
 {

@@ -1,4 +1,4 @@
-using ZenlaLio.Emc;
+using static ZenlaLio.Emc;
 using ScreenInStyle.Resources.Strings;
 
 namespace ScreenInStyle.UI.Contents.HotkeyVM

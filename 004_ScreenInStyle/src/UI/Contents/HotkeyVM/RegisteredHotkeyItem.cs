@@ -3,7 +3,7 @@ using ScreenInStyle.Common;
 using ScreenInStyle.Hotkey;
 using ScreenInStyle.Hotkey.Setting;
 using ScreenInStyle.Resources.Strings;
-using ZenlaLio.Emc;
+using static ZenlaLio.Emc;
 using System.Diagnostics.CodeAnalysis;
 
 namespace ScreenInStyle.UI.Contents.HotkeyVM

@@ -1,7 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using CommunityToolkit.Mvvm.ComponentModel;
-using ZenlaLio.Emc;
+using static ZenlaLio.Emc;
 using NLog;
 using ScreenInStyle.AppSettings.Capability;
 using ScreenInStyle.Common;

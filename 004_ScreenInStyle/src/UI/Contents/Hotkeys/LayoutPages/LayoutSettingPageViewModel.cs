@@ -1,7 +1,7 @@
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using ZenlaLio.Emc;
+using static ZenlaLio.Emc;
 using Microsoft.Maui.Graphics;
 using ScreenInStyle.AppSettings.Capability;
 using ScreenInStyle.Common;
