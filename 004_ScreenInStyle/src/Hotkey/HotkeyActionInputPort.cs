@@ -1,3 +1,4 @@
+using ZenlaLio;
 using static ZenlaLio.Emc;
 using ScreenInStyle.MonitorManagement;
 
@@ -41,7 +42,7 @@ namespace ScreenInStyle.Hotkey
                 {
                     current_active_window = monitor.ActiveWindow;
                 }
-                catch (EmcException e) when (e.Detail == EmcError.UnsupportedInModeSkipFlagCheck)
+                catch (EmcException e) when (e.Detail == EmError.UnsupportedInModeSkipFlagCheck)
                 {
                     // If the current mode cannot report the active window, it is taken as Screen1.
                     current_active_window = EVActiveWindow.Screen1;
