@@ -18,7 +18,7 @@ namespace ScreenInStyle.Hotkey
         {
             // Acts only when Auto EcoView is off and brightness is adjustable in the current
             // colour mode; otherwise neither the brightness nor the OSD changes.
-            if ((monitor.AutoEcoView is not ZenlaLio.Emc.AutoEcoView.Off) ||
+            if ((monitor.AutoEcoView is not Condition.Off) ||
                 !monitor.IsColorParamAdjustable(monitor.FineContrast, ColorParams.Brightness))
                 return;
 

@@ -1,3 +1,4 @@
+using ZenlaLio;
 using static ZenlaLio.Emc;
 using ScreenInStyle.AppSettings.Capability;
 using ScreenInStyle.MonitorManagement;

@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using ScreenInStyle.Common.Layout;
 using ScreenInStyle.Slicer.Layout;
 using System.Drawing;
+using Grid = ScreenInStyle.Common.Layout.Grid;
 
 namespace ScreenInStyle.Hotkey.Layout
 {

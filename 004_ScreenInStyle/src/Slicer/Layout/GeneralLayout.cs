@@ -18,6 +18,7 @@ namespace ScreenInStyle.Slicer.Layout
         /// <summary>
         /// Layout identifier.
         /// </summary>
+        [JsonProperty("id")]
         public string Id { get; protected set; }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System.Collections.Immutable;
 using Newtonsoft.Json;
 using ScreenInStyle.Common.Layout;
 using System.Drawing;
+using Grid = ScreenInStyle.Common.Layout.Grid;
 namespace ScreenInStyle.Slicer.Layout
 {
     /// <summary>
@@ -55,7 +56,7 @@ namespace ScreenInStyle.Slicer.Layout
         /// <param name="cols">Percentages representing size of each column</param>
         /// <param name="cellMap">A map of cell that represents which cell occupies each area</param>
         public GridLayout(Dictionary<string, string> name, List<double> rows, List<double> cols, List<List<int>> cellMap)
-        : this(string.Empty, name, rows, cols, cellMap)
+        : this(Guid.NewGuid().ToString(), name, rows, cols, cellMap)
         {
         }
 
