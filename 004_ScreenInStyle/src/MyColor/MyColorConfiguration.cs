@@ -1,4 +1,5 @@
-using ZenlaLio.Emc;
+using ZenlaLio;
+using static ZenlaLio.Emc;
 using ScreenInStyle.AppSettings.Capability;
 using ScreenInStyle.MonitorManagement;
 using System;
