@@ -49,6 +49,8 @@ public class UIApplication : UIResponder
         var loop = CFRunLoop.Main;
         DispatcherProvider.SetCurrent(new MainLoopDispatcherProvider(loop));
         SynchronizationContext.SetSynchronizationContext(new MainLoopSynchronizationContext(loop));
+        Microsoft.Maui.ApplicationModel.MacCatalystEssentials.UseMainLoop(loop);
+        Microsoft.Maui.ApplicationModel.MacCatalystEssentials.Install();
 
         var application = new UIApplication();
         SharedApplication = application;

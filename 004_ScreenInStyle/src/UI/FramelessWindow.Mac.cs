@@ -6,9 +6,15 @@ namespace ScreenInStyle.UI;
 /// </summary>
 public class FramelessWindow : GeneralWindow
 {
-    public FramelessWindow(Page root, bool manually_sizing = false) : base(root, manually_sizing)
+    public FramelessWindow(Page root, bool manually_sizing = false, bool useTitleBar = false) : base(root, manually_sizing)
     {
+        use_title_bar_ = useTitleBar;
     }
+
+    /// <summary>
+    /// When true, the title text stays visible.
+    /// </summary>
+    private readonly bool use_title_bar_;
 
     protected override void OnHandlerChanged()
     {
@@ -19,7 +25,7 @@ public class FramelessWindow : GeneralWindow
 
     private void PlatformOnHandlerChanged()
     {
-        if (OperatingSystem.IsMacCatalystVersionAtLeast(13, 1))
+        if (!use_title_bar_ && OperatingSystem.IsMacCatalystVersionAtLeast(13, 1))
         {
             if (Handler?.PlatformView is UIKit.UIWindow window)
             {

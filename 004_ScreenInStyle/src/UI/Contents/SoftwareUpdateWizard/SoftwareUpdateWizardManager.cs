@@ -71,9 +71,7 @@ public class SoftwareUpdateWizardManager : ISoftwareUpdateWizardManager
     }
 
     private GeneralWindow CreateWindow() =>
-        new(content: new NavigationPage(new UpdateDetailsPage(swup_service_.Value, system_info_provider_)),
-            resizable: true,
-            hide_in_taskbar_mac: false)
+        new(root: new NavigationPage(new UpdateDetailsPage(swup_service_.Value, system_info_provider_)))
         {
             // Title-bar buttons are disabled, so the wizard closes through its commands or by
             // losing focus.
