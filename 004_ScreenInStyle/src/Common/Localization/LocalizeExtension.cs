@@ -1,4 +1,4 @@
-using ScreenInStyle.Resources.Strings;
+using ScreenInStyleCommon.Resources.Strings;
 
 using Microsoft.Extensions.Localization;
 

@@ -8,5 +8,7 @@ namespace ScreenInStyle.Slicer.Setting
         All,
         Product,
         Specific,
+        // The Slicer page names "every monitor" so.
+        Settings = All,
     }
 }

@@ -1,11 +1,10 @@
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Maui.Handlers;
-using RpcDataVersionInfomations.Entity;
 using ScreenInStyle.Common;
-using ScreenInStyle.Handlers;
-using ScreenInStyle.Helpers;
 using ScreenInStyle.Help;
-using ScreenInStyle.Services;
+using Microsoft.Extensions.Localization;
+using Microsoft.Extensions.Logging;
+using ScreenInStyleCommon.Resources.Strings;
 
 namespace ScreenInStyle.UI.Common;
 
@@ -70,12 +69,43 @@ public partial class SisContentPage : ContentPage
     /// The close button shows on every platform except Mac Catalyst, which closes windows through
     /// its own window controls.
     /// </summary>
-    public bool IsCloseButtonVisible => !OperatingSystem.IsMacCatalyst(); // MacCatalyst が false の場合に表示
+    public bool IsCloseButtonVisible => DispCloseButton;
+
+    /// <summary>
+    /// Whether the page shows its close button; pages may override it.
+    /// </summary>
+    protected virtual bool DispCloseButton => !OperatingSystem.IsMacCatalyst(); // MacCatalyst が false の場合に表示
+
+    /// <summary>
+    /// The page's view model (its binding context).
+    /// </summary>
+    public object ViewModel
+    {
+        get => BindingContext;
+        set => BindingContext = value;
+    }
 
     public SisContentPage(INavigationService navigation)
     {
         InitializeComponent();
         navigation_ = navigation;
+    }
+
+    /// <summary>
+    /// For pages that don't take the navigation service: it comes from the application's services.
+    /// </summary>
+    public SisContentPage() : this(ServiceLocator.GetService<INavigationService>()!)
+    {
+    }
+
+    public SisContentPage(object viewModel, ILogger logger) : this()
+    {
+        ViewModel = viewModel;
+    }
+
+    public SisContentPage(ILoggerFactory loggerFactory, IStringLocalizer<AppStrings> localizer, object viewModel) : this()
+    {
+        ViewModel = viewModel;
     }
 
     [RelayCommand]

@@ -5,7 +5,6 @@ using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Media;
-using ScreenInStyle.ExtensionMethods;
 using ScreenInStyle.MonitorManagement;
 using ScreenInStyle.Mac;
 using ScreenInStyle.Mac.Framework;

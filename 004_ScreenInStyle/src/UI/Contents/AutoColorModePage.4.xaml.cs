@@ -1,7 +1,5 @@
 using ScreenInStyle.UI.Common;
-using ScreenInStyle.UI.Resources.Localization;
 using ScreenInStyleCommon.Common;
-using ScreenInStyleCommon.Config;
 
 namespace ScreenInStyle.UI.Contents
 {

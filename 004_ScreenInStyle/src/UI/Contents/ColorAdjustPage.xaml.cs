@@ -1,13 +1,9 @@
 using System.Drawing;
 using Microsoft.Extensions.Localization;
+using LangResources = ScreenInStyleCommon.Resources.Strings.AppStrings;
 using Microsoft.Maui.Controls.Shapes;
-using ScreenInStyle.Defines;
-using ScreenInStyle.Core.Print;
 using ScreenInStyle.MonitorManagement;
-using ScreenInStyle.Resources.i18n;
 using ScreenInStyle.UI.Common;
-using ScreenInStyle.UI.Contents.Common;
-using ScreenInStyle.UI.Dialogs.CommonResources;
 using CommunityToolkit.Maui.Core.Primitives;
 using CommunityToolkit.Maui.Views;
 using Microsoft.Extensions.Logging;
@@ -18,8 +14,6 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Graphics.Converters;
 using Microsoft.Maui.Platform;
-using ScreenInStyle.IO.Provider;
-using ScreenInStyle.Models.Content;
 
 namespace ScreenInStyle.UI.Contents;
 

@@ -5,7 +5,7 @@ using static ZenlaLio.Emc;
 using Microsoft.Maui.Dispatching;
 using ScreenInStyle.AppSettings.Capability;
 using ScreenInStyle.MonitorManagement;
-using ScreenInStyle.Resources.Strings;
+using ScreenInStyleCommon.Resources.Strings;
 using ScreenInStyle.UI.Contents.ColorAdjust;
 
 namespace ScreenInStyle.UI.Contents;

@@ -1,35 +1,17 @@
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Controls;
 using ScreenInStyle.Common.Localization;
-using ScreenInStyle.UI.Contents.MonitorOrder;
 using ScreenInStyle.UI.Common;
 using ScreenInStyle.Common.Logging;
-using ScreenInStyle.Common.Data;
 using Microsoft.Maui.Layouts;
 using CommunityToolkit.Maui.Views;
-using ScreenInStyle.UI.Contents.ActionResult;
-using MonitorAdjustments.Controller;
 using CommunityToolkit.Mvvm.Input;
-using ScreenInStyle.UI.Contents.Adjustment;
-using ScreenInStyle.UI.Contents.WindowAlignment;
-using ScreenInStyle.UI.Contents.DiagnoseResult;
-using static ScreenInStyle.Library.Info;
 using CommunityToolkit.Maui.Views.Mopups;
-using ScreenInStyle.UI.Contents.MonitorUniform;
-using ScreenInStyle.UI.Contents.PublicMonitor;
-using ScreenInStyle.Common.Send;
-using MonitorAdjustments.File.Json;
 using System.Reactive.Linq;
 using Microsoft.Maui.Controls.Internals;
 using System.Threading;
-using ScreenInStyle.Common.CustomException;
 using CommunityToolkit.Maui;
-using ScreenInStyle.UI.Components.Buttons;
-using ScreenInStyle.UI.Contents.LightUp;
-using ScreenInStyle.UI.Contents.DetailSettings;
-using ScreenInStyle.Main;
 using System.Reactive.Disposables;
-using ScreenInStyle.UI.Contents.SoftwareOperationSetting;
 
 namespace ScreenInStyle.UI.Contents;
 
@@ -42,6 +24,7 @@ public partial class MainPage : SisContentPage
     public MainPage(IMainPageViewModel mainPageViewModel)
     {
         InitializeComponent();
+        MonitorList.ItemTemplate = CreateMonitorItemTemplate();
         this.ViewModel = mainPageViewModel;
     }
 

@@ -5,30 +5,19 @@ using System.Security.Cryptography;
 using System.Threading.Channels;
 using ScreenInStyle.AppSettings;
 using ScreenInStyle.Common;
-using ScreenInStyle.Localization;
 using ScreenInStyle.MonitorManagement;
-using ScreenInStyle.Networking;
-using ScreenInStyle.Networking.EcoViewSync.PacketManagement.Packets;
-using ScreenInStyle.Networking.EcoViewSync.PacketManagement.Packets.TypeA;
-using ScreenInStyle.Networking.EcoViewSync.PacketManagement.Packets.TypeB;
 using ScreenInStyle.SoftwareUpdate;
 using ScreenInStyle.SoftwareUpdate.State;
 using ScreenInStyle.UI.Common;
-using ScreenInStyle.UI.Contents.MultiMonitorSync;
-using ScreenInStyle.UI.Contents.VolumeConfig;
-using ZenlaLio.Unofficial;
 using Microsoft.Extensions.Localization;
 using Microsoft.Maui.Controls.Xaml;
 using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Layouts;
 using NLog;
-using ScreenInStyleCommon.Extensions.Linq;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
-using ScreenInStyle.MonitorManagement.Communication;
-using ScreenInStyle.UI.Contents.AutoColorModeSwitch;
 using System.Diagnostics.CodeAnalysis;
 using ScreenInStyle.MultiMonitorSync.Setting;
 using System.Collections.Generic;
@@ -48,7 +37,7 @@ public partial class MainPage : SisContentPage
 /// <summary>
 /// View model of the main page.
 /// </summary>
-public partial class MainPageViewModel : DisposableObservableObject
+public partial class MainPageViewModel : DisposableObservableObject, IMainPageViewModel
 {
     /// <summary>
     /// Restrictions associated with menu stuff.

@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using ScreenInStyle.UI.Common;
 using ScreenInStyle.UI.Contents.MultiMonitorSyncVM;
-using ScreenInStyle.UI.Main.MainCore;
 
 namespace ScreenInStyle.UI.Contents;
 
@@ -10,4 +9,10 @@ namespace ScreenInStyle.UI.Contents;
 /// </summary>
 public partial class MultiMonitorSyncPage : SisContentPage
 {
+    public MultiMonitorSyncPage(MultiMonitorSyncPageViewModel view_model, INavigationService navigation)
+        : base(navigation)
+    {
+        InitializeComponent();
+        BindingContext = view_model;
+    }
 }

@@ -1,10 +1,7 @@
 using CommunityToolkit.Maui.Core;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics.Platform;
-using ScreenInStyle.Logic;
-using ScreenInStyle.Presentation.Contents.MyColor.Models;
 using ScreenInStyle.UI.Common;
-using ScreenInStyle.UI.Settings;
 using ScreenInStyle.Slicer.Layout;
 using System.ComponentModel.DataAnnotations;
 using System.Diagnostics.CodeAnalysis;
@@ -24,7 +21,7 @@ namespace ScreenInStyle.UI.Contents
     public class IconDrawer : GraphicsView
     {
         public static readonly BindableProperty LayoutProperty =
-            BindableProperty.Create(nameof(Layout), typeof(Slicer.Layout.ILayout), typeof(IconDrawer), propertyChanged: OnLayoutChanged);
+            BindableProperty.Create(nameof(Layout), typeof(ScreenInStyle.Slicer.Layout.ILayout), typeof(IconDrawer), propertyChanged: OnLayoutChanged);
 
         public static readonly BindableProperty FrameThicknessProperty =
             BindableProperty.Create(nameof(FrameThickness), typeof(float), typeof(IconDrawer), propertyChanged: OnLayoutChanged);
@@ -34,9 +31,9 @@ namespace ScreenInStyle.UI.Contents
 
         public static readonly BindableProperty LineColorProperty =
             BindableProperty.Create(nameof(LineColor), typeof(Color), typeof(IconDrawer), propertyChanged: OnLayoutChanged);
-        public Slicer.Layout.ILayout? Layout
+        public ScreenInStyle.Slicer.Layout.ILayout? Layout
         {
-            get => (Slicer.Layout.ILayout?)GetValue(LayoutProperty);
+            get => (ScreenInStyle.Slicer.Layout.ILayout?)GetValue(LayoutProperty);
             set => SetValue(LayoutProperty, value);
         }
 
@@ -92,13 +89,13 @@ namespace ScreenInStyle.UI.Contents
     /// </summary>
     internal class LayoutIconDrawer : IDrawable
     {
-        private Slicer.Layout.ILayout? Layout;
+        private ScreenInStyle.Slicer.Layout.ILayout? Layout;
         private float FrameThickness;
         private float SeparatorThickness;
         private Color LineColor;
 
 
-        public void SetLayout(Slicer.Layout.ILayout? layout, float frameThickness, float separatorThickness, Color lineColor)
+        public void SetLayout(ScreenInStyle.Slicer.Layout.ILayout? layout, float frameThickness, float separatorThickness, Color lineColor)
         {
             Layout = layout;
             FrameThickness = frameThickness;

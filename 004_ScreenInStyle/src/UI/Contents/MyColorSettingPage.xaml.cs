@@ -15,10 +15,11 @@ public partial class MyColorSettingPage : SisContentPage
     /// Only sets up the XAML view; the page's data context and Appearing/Disappearing commands are
     /// bound in the markup.
     /// </summary>
-    public MyColorSettingPage()
+    public MyColorSettingPage(MyColorSettingPageViewModel view_model)
         : base()
     {
         InitializeComponent();
+        BindingContext = view_model;
     }
     #endregion
 

@@ -1,5 +1,4 @@
 using ScreenInStyle.MonitorManagement;
-using ScreenInStyle.MonitorManagement.ExtendedFunction;
 using ScreenInStyle.UI.Common;
 
 namespace ScreenInStyle.UI.Contents

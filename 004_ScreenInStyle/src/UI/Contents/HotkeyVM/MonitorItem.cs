@@ -1,6 +1,6 @@
 using ZenlaLio;
 using ScreenInStyle.MonitorManagement;
-using ScreenInStyle.Resources.Strings;
+using ScreenInStyleCommon.Resources.Strings;
 
 namespace ScreenInStyle.UI.Contents.HotkeyVM
 {

@@ -1,5 +1,5 @@
 using static ZenlaLio.Emc;
-using ScreenInStyle.Resources.Strings;
+using ScreenInStyleCommon.Resources.Strings;
 
 namespace ScreenInStyle.UI.Contents.HotkeyVM
 {

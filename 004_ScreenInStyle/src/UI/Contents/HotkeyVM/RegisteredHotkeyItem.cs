@@ -2,7 +2,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using ScreenInStyle.Common;
 using ScreenInStyle.Hotkey;
 using ScreenInStyle.Hotkey.Setting;
-using ScreenInStyle.Resources.Strings;
+using ScreenInStyleCommon.Resources.Strings;
 using static ZenlaLio.Emc;
 using System.Diagnostics.CodeAnalysis;
 

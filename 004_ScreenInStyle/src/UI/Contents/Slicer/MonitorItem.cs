@@ -1,5 +1,5 @@
 using ScreenInStyle.MonitorManagement;
-using ScreenInStyle.Resources.Strings;
+using ScreenInStyleCommon.Resources.Strings;
 using ScreenInStyle.Slicer.Setting;
 
 namespace ScreenInStyle.UI.Contents.Slicer

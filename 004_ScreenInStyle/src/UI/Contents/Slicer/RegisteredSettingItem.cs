@@ -1,6 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using ScreenInStyle.MonitorManagement;
-using ScreenInStyle.Resources.Strings;
+using ScreenInStyleCommon.Resources.Strings;
 using ScreenInStyle.Slicer.Setting;
 
 namespace ScreenInStyle.UI.Contents.Slicer

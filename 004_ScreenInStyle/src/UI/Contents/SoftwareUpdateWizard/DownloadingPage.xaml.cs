@@ -1,5 +1,4 @@
 using ScreenInStyle.SoftwareUpdate;
-using ScreenInStyle.Common.Navigation;
 using CommunityToolkit.Maui.Core;
 
 namespace ScreenInStyle.UI.Contents.SoftwareUpdateWizard;

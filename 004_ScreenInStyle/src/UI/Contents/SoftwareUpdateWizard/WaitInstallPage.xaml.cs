@@ -1,5 +1,4 @@
 using NLog;
-using ScreenInStyle.Logging;
 using ScreenInStyle.SoftwareUpdate;
 
 using CommunityToolkit.Mvvm.ComponentModel;

@@ -5,7 +5,6 @@ using static ZenlaLio.Emc;
 using NLog;
 using ScreenInStyle.AppSettings.Capability;
 using ScreenInStyle.Common;
-using ScreenInStyle.I18n;
 using ScreenInStyle.Hotkey;
 using ScreenInStyle.Hotkey.Layout;
 using ScreenInStyle.Hotkey.Setting;

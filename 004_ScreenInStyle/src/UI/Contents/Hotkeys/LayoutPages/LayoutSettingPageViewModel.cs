@@ -8,11 +8,10 @@ using ScreenInStyle.Common;
 using ScreenInStyle.Hotkey;
 using ScreenInStyle.Hotkey.Layout;
 using ScreenInStyle.Hotkey.Setting;
-using ScreenInStyle.Logger;
 using ScreenInStyle.MonitorManagement;
 using ScreenInStyle.UI.Common;
 using ScreenInStyle.UI.Components.Dialog;
-using static ScreenInStyle.Resources.Strings.AppStrings;
+using static ScreenInStyleCommon.Resources.Strings.AppStrings;
 
 namespace ScreenInStyle.UI.Contents.Hotkeys.LayoutPages;
 
