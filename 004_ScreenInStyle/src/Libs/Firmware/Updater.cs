@@ -169,7 +169,7 @@ internal class Updater : IUpdater
         {
             return ExecutionResult.Failed(
                 FailureReason.MonitorNotSupported,
-                failureStage: MonitorUpdateErrorStage.MonitorSupportCheck);
+                failureStage: MonitorUpdateErrorStage.Precheck);
         }
 
         // Declared outside the try so only a load failure maps to EfwLoadFailed; the using below
@@ -183,7 +183,7 @@ internal class Updater : IUpdater
         {
             return ExecutionResult.Failed(
                 FailureReason.EfwLoadFailed,
-                failureStage: MonitorUpdateErrorStage.MonitorSupportCheck);
+                failureStage: MonitorUpdateErrorStage.Precheck);
         }
 
         using (efwFile)
@@ -195,7 +195,7 @@ internal class Updater : IUpdater
             {
                 return ExecutionResult.Failed(
                     FailureReason.ApplicabilityMismatch,
-                    failureStage: MonitorUpdateErrorStage.MonitorSupportCheck);
+                    failureStage: MonitorUpdateErrorStage.Precheck);
             }
 
             try
@@ -219,7 +219,7 @@ internal class Updater : IUpdater
                 return ExecutionResult.Failed(
                     FailureReason.NativeError,
                     ex.ErrorCode,
-                    MonitorUpdateErrorStage.TransferFirmwareData);
+                    MonitorUpdateErrorStage.Transfer);
             }
 
             // Checked again because cancellation may be requested after the last progress
@@ -238,7 +238,7 @@ internal class Updater : IUpdater
                 return ExecutionResult.Failed(
                     FailureReason.NativeError,
                     ex.ErrorCode,
-                    MonitorUpdateErrorStage.TriggerFirmwareUpdate);
+                    MonitorUpdateErrorStage.Trigger);
             }
 
             // The monitor reboots after the trigger, so the old handle is stale; the device is
@@ -251,7 +251,7 @@ internal class Updater : IUpdater
             {
                 return ExecutionResult.Failed(
                     FailureReason.ReconnectTimeout,
-                    failureStage: MonitorUpdateErrorStage.WaitForReboot);
+                    failureStage: MonitorUpdateErrorStage.Reconnect);
             }
 
             if (cancellationToken.IsCancellationRequested)
@@ -274,7 +274,7 @@ internal class Updater : IUpdater
                 return ExecutionResult.Failed(
                     FailureReason.NativeError,
                     ex.ErrorCode,
-                    MonitorUpdateErrorStage.CheckFirmwareUpdateFinished);
+                    MonitorUpdateErrorStage.Verify);
             }
 
             if (cancellationToken.IsCancellationRequested)

@@ -24,7 +24,7 @@ namespace ScreenInStyle.Models.Settings {
         public void Init() {
             Enabled               = false;
             RootUri               = string.Empty;
-            CheckInterval         = CheckInterval.OnceADay;
+            CheckInterval         = CheckInterval.Daily;
             AllowUserConfiguration = false;
         }
 

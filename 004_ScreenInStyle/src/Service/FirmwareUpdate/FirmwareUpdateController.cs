@@ -193,7 +193,7 @@ internal class FirmwareUpdateController : IFirmwareUpdateService
         catch (Exception ex)
         {
             Logger.Error($"Unexpected error during StartUpdate for {productCode}: {ex.Message}", ex);
-            SetState(new Failed(productCode, ProductUpdateFailureReason.Unknown, ex.Message));
+            SetState(new Failed(productCode, ProductUpdateFailureReason.InternalError, ex.Message));
         }
         finally
         {
@@ -217,7 +217,7 @@ internal class FirmwareUpdateController : IFirmwareUpdateService
                 Logger.Warn($"No update available for {productCode}.");
                 selected = null;
                 // Reports Failed while still holding _lock, which SetState relies on.
-                SetState(new Failed(productCode, ProductUpdateFailureReason.Unknown, "No update available"));
+                SetState(new Failed(productCode, ProductUpdateFailureReason.InternalError, "No update available"));
                 return false;
             }
             _updateExecutionInProgress = true;
@@ -236,13 +236,13 @@ internal class FirmwareUpdateController : IFirmwareUpdateService
         if (manifestResult.Status == ManifestResolutionStatus.Failure)
         {
             Logger.Warn($"Pre-validation: manifest resolution failed for {productCode}.");
-            SetState(new Failed(productCode, ProductUpdateFailureReason.ManifestResolutionFailed, "Manifest resolution failed"));
+            SetState(new Failed(productCode, ProductUpdateFailureReason.FileAccessError, "Manifest resolution failed"));
             return null;
         }
         if (manifestResult.Status == ManifestResolutionStatus.NoUpdate)
         {
             Logger.Warn($"Pre-validation: manifest resolution returned NoUpdate for {productCode}.");
-            SetState(new Failed(productCode, ProductUpdateFailureReason.ManifestResolutionFailed, "Manifest resolution returned NoUpdate"));
+            SetState(new Failed(productCode, ProductUpdateFailureReason.FileAccessError, "Manifest resolution returned NoUpdate"));
             return null;
         }
         var manifest = manifestResult.Manifest;
@@ -251,7 +251,7 @@ internal class FirmwareUpdateController : IFirmwareUpdateService
         if (monitors.Count == 0)
         {
             Logger.Warn($"Pre-validation: no connected monitors for {productCode}.");
-            SetState(new Failed(productCode, ProductUpdateFailureReason.NoConnectedMonitors, "No connected monitors"));
+            SetState(new Failed(productCode, ProductUpdateFailureReason.TargetMonitorNotFound, "No connected monitors"));
             return null;
         }
 
@@ -259,7 +259,7 @@ internal class FirmwareUpdateController : IFirmwareUpdateService
         if (monitorCandidates.Count == 0)
         {
             Logger.Warn($"Pre-validation: no applicable candidates for {productCode} after revalidation.");
-            SetState(new Failed(productCode, ProductUpdateFailureReason.MonitorNotApplicable, "No applicable candidates after revalidation"));
+            SetState(new Failed(productCode, ProductUpdateFailureReason.TargetMonitorNotFound, "No applicable candidates after revalidation"));
             return null;
         }
 
@@ -273,7 +273,7 @@ internal class FirmwareUpdateController : IFirmwareUpdateService
         if (selectedCandidates.Count == 0)
         {
             Logger.Warn($"Pre-validation: originally selected package not found in revalidated candidates for {productCode}.");
-            SetState(new Failed(productCode, ProductUpdateFailureReason.SelectedPackageNotFound, "Selected package not found in manifest after revalidation"));
+            SetState(new Failed(productCode, ProductUpdateFailureReason.ContentValidationError, "Selected package not found in manifest after revalidation"));
             return null;
         }
 
@@ -289,7 +289,7 @@ internal class FirmwareUpdateController : IFirmwareUpdateService
         if (cachedPath is null)
         {
             Logger.Warn($"EFW2 cache unavailable for {productCode}.");
-            SetState(new Failed(productCode, ProductUpdateFailureReason.ManifestResolutionFailed, "EFW2 cache unavailable"));
+            SetState(new Failed(productCode, ProductUpdateFailureReason.FileAccessError, "EFW2 cache unavailable"));
             return null;
         }
         Logger.Info($"EFW2 cache is ready for {productCode}. " +
@@ -308,7 +308,7 @@ internal class FirmwareUpdateController : IFirmwareUpdateService
         Logger.Info($"Running firmware update for {productCode}. monitors={totalMonitors}, packageFile={Path.GetFileName(cachedPath)}, newVersion={newVersion}");
         SetState(new Updating(productCode, new UpdateProgress(
             totalMonitors,
-            new MonitorProgress(0, initialMonitorIdentifier, UpdatePhase.Writing, TransferPercent: 0),
+            new MonitorProgress(0, initialMonitorIdentifier, UpdatePhase.Transferring, TransferPercent: 0),
             null)));
 
         for (var i = 0; i < monitors.Count; i++)
@@ -347,7 +347,7 @@ internal class FirmwareUpdateController : IFirmwareUpdateService
             Logger.Warn($"Timed out waiting for monitor detection before updating monitor {monitorIndex + 1} of {productCode}: {monitorIdentifier.DisplayName}");
             return new MonitorResult(monitorIndex + 1, monitorIdentifier,
                 new MonitorUpdateError(MonitorUpdateErrorCode.MonitorUnavailable,
-                    MonitorUpdateErrorStage.Preparation, null, "Monitor detection did not finish before starting update"));
+                    MonitorUpdateErrorStage.Precheck, null, "Monitor detection did not finish before starting update"));
         }
 
         Logger.Info($"Starting firmware update for monitor {monitorIndex + 1}/{totalMonitors} of {productCode}: {monitorIdentifier.DisplayName}");
@@ -357,7 +357,7 @@ internal class FirmwareUpdateController : IFirmwareUpdateService
             Logger.Warn($"Monitor {monitor.Serial} handle unavailable, skipping.");
             return new MonitorResult(monitorIndex + 1, monitorIdentifier,
                 new MonitorUpdateError(MonitorUpdateErrorCode.MonitorUnavailable,
-                    MonitorUpdateErrorStage.Preparation, null, "Monitor handle unavailable"));
+                    MonitorUpdateErrorStage.Precheck, null, "Monitor handle unavailable"));
         }
 
         var monitorHandleInfo = new MonitorHandle(monitor.Serial, monitor.Product, monitorHandle);
@@ -369,14 +369,14 @@ internal class FirmwareUpdateController : IFirmwareUpdateService
             var pct = p.TotalBytes > 0 ? (int)(p.TransferredBytes * 100 / p.TotalBytes) : 0;
             SetState(new Updating(productCode, new UpdateProgress(
                 TotalMonitors: totalMonitors,
-                Current: new MonitorProgress(monitorIndex, monitorIdentifier, UpdatePhase.Writing, pct),
-                CompletedMonitors: completedResults)));
+                Current: new MonitorProgress(monitorIndex, monitorIdentifier, UpdatePhase.Transferring, pct),
+                CompletedResults: completedResults)));
         });
 
         SetState(new Updating(productCode, new UpdateProgress(
             TotalMonitors: totalMonitors,
-            Current: new MonitorProgress(monitorIndex, monitorIdentifier, UpdatePhase.Writing, TransferPercent: 0),
-            CompletedMonitors: completedResults)));
+            Current: new MonitorProgress(monitorIndex, monitorIdentifier, UpdatePhase.Transferring, TransferPercent: 0),
+            CompletedResults: completedResults)));
         try
         {
             // Monitor detection stays suppressed while the firmware is being written, and is
@@ -395,8 +395,8 @@ internal class FirmwareUpdateController : IFirmwareUpdateService
                     monitorDetectionSuppressionToken.Dispose();
                     SetState(new Updating(productCode, new UpdateProgress(
                         TotalMonitors: totalMonitors,
-                        Current: new MonitorProgress(monitorIndex, monitorIdentifier, UpdatePhase.WaitingForReconnect, null),
-                        CompletedMonitors: completedResults)));
+                        Current: new MonitorProgress(monitorIndex, monitorIdentifier, UpdatePhase.WaitingForReboot, null),
+                        CompletedResults: completedResults)));
                     return await PollForMonitorReconnect(serial, product, ct);
                 },
                 TransferOptions.None,
@@ -407,7 +407,7 @@ internal class FirmwareUpdateController : IFirmwareUpdateService
                 SetState(new Updating(productCode, new UpdateProgress(
                     TotalMonitors: totalMonitors,
                     Current: new MonitorProgress(monitorIndex, monitorIdentifier, UpdatePhase.Verifying, null),
-                    CompletedMonitors: completedResults)));
+                    CompletedResults: completedResults)));
                 Logger.Info($"Firmware update completed for monitor {monitorIndex + 1}/{totalMonitors} of {productCode}: {monitorIdentifier.DisplayName}");
                 return new MonitorResult(monitorIndex + 1, monitorIdentifier, null);
             }
@@ -428,7 +428,7 @@ internal class FirmwareUpdateController : IFirmwareUpdateService
             Logger.Error($"Unexpected error updating monitor {monitor.Serial}: {ex.Message}", ex);
             var exceptionName = ex.GetType().Name;
             return new MonitorResult(monitorIndex + 1, monitorIdentifier,
-                new MonitorUpdateError(MonitorUpdateErrorCode.Unknown, MonitorUpdateErrorStage.None, null, $"{exceptionName}: {ex.Message}"));
+                new MonitorUpdateError(MonitorUpdateErrorCode.UnexpectedError, MonitorUpdateErrorStage.None, null, $"{exceptionName}: {ex.Message}"));
         }
     }
 
@@ -464,15 +464,15 @@ internal class FirmwareUpdateController : IFirmwareUpdateService
             FailureReason.MonitorNotSupported => new MonitorUpdateError(
                 MonitorUpdateErrorCode.MonitorNotSupported, result.FailureStage, detail, nameof(FailureReason.MonitorNotSupported)),
             FailureReason.EfwLoadFailed => new MonitorUpdateError(
-                MonitorUpdateErrorCode.EfwLoadFailed, result.FailureStage, detail, nameof(FailureReason.EfwLoadFailed)),
+                MonitorUpdateErrorCode.PackageLoadFailed, result.FailureStage, detail, nameof(FailureReason.EfwLoadFailed)),
             FailureReason.ApplicabilityMismatch => new MonitorUpdateError(
-                MonitorUpdateErrorCode.ApplicabilityMismatch, result.FailureStage, detail, nameof(FailureReason.ApplicabilityMismatch)),
+                MonitorUpdateErrorCode.PackageNotApplicable, result.FailureStage, detail, nameof(FailureReason.ApplicabilityMismatch)),
             FailureReason.ReconnectTimeout => new MonitorUpdateError(
                 MonitorUpdateErrorCode.ReconnectTimeout, result.FailureStage, detail, nameof(FailureReason.ReconnectTimeout)),
             FailureReason.NativeError => new MonitorUpdateError(
-                MonitorUpdateErrorCode.NativeError, result.FailureStage, detail, nameof(FailureReason.NativeError)),
+                MonitorUpdateErrorCode.DeviceUpdateFailed, result.FailureStage, detail, nameof(FailureReason.NativeError)),
             _ => new MonitorUpdateError(
-                MonitorUpdateErrorCode.Unknown, result.FailureStage, detail,
+                MonitorUpdateErrorCode.UnexpectedError, result.FailureStage, detail,
                 result.FailureReason == FailureReason.None ? "Unknown error" : result.FailureReason.ToString()),
         };
     }
@@ -484,7 +484,7 @@ internal class FirmwareUpdateController : IFirmwareUpdateService
         var allSucceeded = monitorResults.All(r => r.Succeeded);
         var noneSucceeded = monitorResults.All(r => !r.Succeeded);
         var overall = allSucceeded ? OverallResult.AllSucceeded :
-                            noneSucceeded ? OverallResult.Failed : OverallResult.PartialSuccess;
+                            noneSucceeded ? OverallResult.AllFailed : OverallResult.PartiallyFailed;
         return new UpdateResultSummary(newVersion, overall, monitorResults.ToList());
     }
 
@@ -734,7 +734,7 @@ internal class FirmwareUpdateController : IFirmwareUpdateService
         }
 
         var checkInterval = _firmwareUpdateSettings.CheckInterval;
-        if (trigger is not EvaluationTrigger.Manual && checkInterval == CheckInterval.Off)
+        if (trigger is not EvaluationTrigger.Manual && checkInterval == CheckInterval.None)
         {
             Logger.Debug($"Firmware update evaluation skipped because automatic checks are disabled. trigger={trigger}");
             return null;
@@ -1233,10 +1233,10 @@ internal class FirmwareUpdateController : IFirmwareUpdateService
         {
             if (previous is Updating previousUpdating && current is Updating currentUpdating)
             {
-                // During Writing, only the 0% step of a monitor is logged, so per-chunk progress
+                // During Transferring, only the 0% step of a monitor is logged, so per-chunk progress
                 // does not flood the log.
                 if (previousUpdating.ProductCode == currentUpdating.ProductCode &&
-                    currentUpdating.Progress.Current.Phase == UpdatePhase.Writing)
+                    currentUpdating.Progress.Current.Phase == UpdatePhase.Transferring)
                     return currentUpdating.Progress.Current.TransferPercent != 0;
                 return false;
             }
@@ -1356,7 +1356,7 @@ internal class FirmwareUpdateController : IFirmwareUpdateService
         IReadOnlyList<string> ProductCodes,
         EvaluationTrigger Trigger);
 
-    private static readonly ILog Logger = LogManager.GetLogger(typeof(FirmwareUpdateController));
+    private static readonly ILog Logger = log4net.LogManager.GetLogger(typeof(FirmwareUpdateController));
 
     private enum EvaluationTrigger
     {

@@ -7,6 +7,6 @@ namespace ScreenInStyle.Service.FirmwareUpdate
     /// </summary>
     internal record ReadBinaryResult(
         ReadStatus Status,
-        Stream Stream,
-        long? Length);
+        Stream Stream = null,
+        long? Length = null);
 }

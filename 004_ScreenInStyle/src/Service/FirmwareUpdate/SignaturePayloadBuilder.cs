@@ -84,12 +84,12 @@ namespace ScreenInStyle.Service.FirmwareUpdate
         {
             return comparison switch
             {
-                ApplicabilityComparison.Eq => "eq",
-                ApplicabilityComparison.Ne => "ne",
-                ApplicabilityComparison.Le => "le",
-                ApplicabilityComparison.Lt => "lt",
-                ApplicabilityComparison.Ge => "ge",
-                ApplicabilityComparison.Gt => "gt",
+                ApplicabilityComparison.Equal => "eq",
+                ApplicabilityComparison.NotEqual => "ne",
+                ApplicabilityComparison.LessThanOrEqual => "le",
+                ApplicabilityComparison.LessThan => "lt",
+                ApplicabilityComparison.GreaterThanOrEqual => "ge",
+                ApplicabilityComparison.GreaterThan => "gt",
                 _ => throw new ArgumentOutOfRangeException(nameof(comparison), comparison, null),
             };
         }

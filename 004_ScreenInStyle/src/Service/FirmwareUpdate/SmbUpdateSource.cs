@@ -164,6 +164,6 @@ namespace ScreenInStyle.Service.FirmwareUpdate
             Logger.Warn(message, ex);
         }
 
-        private static readonly ILog Logger = LogManager.GetLogger(typeof(SmbUpdateSource));
+        private static readonly ILog Logger = log4net.LogManager.GetLogger(typeof(SmbUpdateSource));
     }
 }

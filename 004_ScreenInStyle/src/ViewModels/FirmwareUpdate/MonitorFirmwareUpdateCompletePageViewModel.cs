@@ -87,12 +87,12 @@ namespace ScreenInStyle.ViewModels.FirmwareUpdate
                     monitor.Error?.Code.ToDisplayCode() ?? string.Empty));
             }
 
-            // Any Overall value other than Success or Failure, such as a partial result, falls
+            // Any Overall value other than AllSucceeded or AllFailed, such as a partial result, falls
             // back to the generic failed summary.
             Summary = summary.Overall switch
             {
-                OverallResult.Success => AppStrings.monitorFirmwareUpdateSummarySuccess,
-                OverallResult.Failure => AppStrings.monitorFirmwareUpdateSummaryAllFailed,
+                OverallResult.AllSucceeded => AppStrings.monitorFirmwareUpdateSummarySuccess,
+                OverallResult.AllFailed => AppStrings.monitorFirmwareUpdateSummaryAllFailed,
                 _ => AppStrings.monitorFirmwareUpdateSummaryFailed,
             };
         }

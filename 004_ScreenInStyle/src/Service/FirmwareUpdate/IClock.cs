@@ -1,0 +1,9 @@
+using System;
+
+namespace ScreenInStyle.Service.FirmwareUpdate
+{
+    internal interface IClock
+    {
+        DateTime UtcNow { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ScreenInStyle.Service.FirmwareUpdate
+{
+    internal interface IUpdateSourceFactory
+    {
+        IUpdateSource Create(string rootUri);
+    }
+}

@@ -1,0 +1,14 @@
+namespace ScreenInStyle.Service.FirmwareUpdate
+{
+    /// <summary>
+    /// Outcome of a read from an update source.
+    /// </summary>
+    internal enum ReadStatus
+    {
+        Ok,
+        NotFound,
+        AccessDenied,
+        Timeout,
+        Error,
+    }
+}
