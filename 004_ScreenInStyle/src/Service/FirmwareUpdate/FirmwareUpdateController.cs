@@ -402,7 +402,7 @@ internal class FirmwareUpdateController : IFirmwareUpdateService
                 TransferOptions.None,
                 default);
 
-            if (firmwareUpdateResult.Status == ExecutionStatus.Success)
+            if (firmwareUpdateResult.Status == ExecutionStatus.Succeeded)
             {
                 SetState(new Updating(productCode, new UpdateProgress(
                     TotalMonitors: totalMonitors,

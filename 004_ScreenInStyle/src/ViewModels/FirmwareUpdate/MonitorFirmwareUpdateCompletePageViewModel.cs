@@ -2,6 +2,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ScreenInStyle.Models.FirmwareUpdate;
 using ScreenInStyleCommon.FirmwareUpdate;
+using State = ScreenInStyleCommon.FirmwareUpdate.State;
 using System;
 using ScreenInStyleCommon.Resources.Strings;
 using System.Collections.ObjectModel;
