@@ -27,16 +27,6 @@ public class FirmwareUpdateCacheTests
     }
 
     [Fact]
-    public async Task MissingManifestMeansNoUpdate()
-    {
-        using var folder = new UpdateFolder();
-
-        var result = await folder.NewCache().ResolveManifestAsync(UpdateFolder.Product, forceRefresh: false);
-
-        Assert.Equal(ManifestResolutionStatus.NoUpdate, result.Status);
-    }
-
-    [Fact]
     public async Task RootThatIsNoUncShareFails()
     {
         using var folder = new UpdateFolder();

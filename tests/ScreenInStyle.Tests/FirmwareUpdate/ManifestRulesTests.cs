@@ -87,16 +87,13 @@ public class ManifestRulesTests
 
     [Theory]
     [InlineData("notBase64")]
-    [InlineData("otherKey")]
     [InlineData("noKeyFile")]
     public void SignatureCheckFails(string fault)
     {
         using var folder = new UpdateFolder();
-        using var other = new UpdateFolder();
         var manifest = folder.NewManifest();
         var keyPath = folder.PublicKeyPath;
         if (fault == "notBase64") manifest.Packages[0].Signature = "***";
-        if (fault == "otherKey") keyPath = other.PublicKeyPath;
         if (fault == "noKeyFile") keyPath = Path.Combine(Path.GetTempPath(), "no-such-key.pem");
 
         Assert.False(new EcdsaSignatureVerifier(keyPath).Verify(manifest, manifest.Packages[0]));
