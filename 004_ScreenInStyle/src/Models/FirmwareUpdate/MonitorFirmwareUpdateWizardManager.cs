@@ -85,7 +85,7 @@ namespace ScreenInStyle.Models.FirmwareUpdate
 
         #region private members
 
-        private IDispatcherAdapter dispatcher_ = new WpfDispatcherAdapter(Application.Current.Dispatcher);
+        private IDispatcherAdapter dispatcher_ = new WpfDispatcherAdapter(System.Windows.Application.Current.Dispatcher);
 
         private MonitorFirmwareUpdateWizardDialog? window_;
 
