@@ -1,4 +1,4 @@
-using Emerror;
+using ScreenInStyle.Libs.Emerror;
 using ScreenInStyleCommon.FirmwareUpdate;
 
 namespace ScreenInStyle.Libs.Firmware;
@@ -60,7 +60,7 @@ internal sealed class ExecutionResult
     public static ExecutionResult Succeeded()
     {
         return new ExecutionResult(
-            ExecutionStatus.Succeeded,
+            ExecutionStatus.Success,
             FailureReason.None,
             MonitorUpdateErrorStage.None,
             null);

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using Emerror;
+using ScreenInStyle.Libs.Emerror;
 using ScreenInStyleCommon.FirmwareUpdate;
 
 namespace ScreenInStyle.Libs.Firmware;
