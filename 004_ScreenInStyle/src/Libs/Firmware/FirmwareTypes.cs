@@ -51,7 +51,7 @@ internal enum ApplicabilityStatus
 
 internal enum ExecutionStatus
 {
-    Success,
+    Succeeded,
     Canceled,
     Failed,
 }

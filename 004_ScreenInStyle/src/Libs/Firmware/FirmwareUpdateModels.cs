@@ -60,7 +60,7 @@ internal sealed class ExecutionResult
     public static ExecutionResult Succeeded()
     {
         return new ExecutionResult(
-            ExecutionStatus.Success,
+            ExecutionStatus.Succeeded,
             FailureReason.None,
             MonitorUpdateErrorStage.None,
             null);

@@ -43,11 +43,11 @@ namespace ScreenInStyle.Libs.Libemc
         public enum EmCtrlFCFunction
         {
             EMC_FC_FUNCTION_AUTO_ECOVIEW = 0,
-            EMC_FC_FUNCTION_BRIGHTNESS = 1,
-            EMC_FC_FUNCTION_CONTRAST = 2,
-            EMC_FC_FUNCTION_COLORTEMP = 3,
-            EMC_FC_FUNCTION_GAMMA = 4,
-            EMC_FC_FUNCTION_ECOVIEW_OPTIMIZER2 = 5,
+            EMC_FC_FUNCTION_ECOVIEW_OPTIMIZER2 = 1,
+            EMC_FC_FUNCTION_BRIGHTNESS = 2,
+            EMC_FC_FUNCTION_CONTRAST = 3,
+            EMC_FC_FUNCTION_COLORTEMP = 4,
+            EMC_FC_FUNCTION_GAMMA = 5,
             EXTENSION_ECOVIEW_SENSE = 6,
         }
 
