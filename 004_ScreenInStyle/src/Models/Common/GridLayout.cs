@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Drawing;
 using Newtonsoft.Json;
+using ScreenInStyle.Common.Layout;
 using System.Linq;
 using System;
 
@@ -39,7 +40,7 @@ namespace ScreenInStyle.Models.Common
             CellMap = cellMap;
         }
 
-        public override Regions GetRegions(Rectangle rootRegion) => GridLayoutImpl.GetRegionsImpl(
+        public override Regions GetRegions(Rectangle rootRegion) => Grid.GetRegions(
             rootRegion, Rows, Columns, CellMap
         );
 

@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using ScreenInStyle.Common.Layout;
 using ScreenInStyle.Models.Common;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using ScreenInStyle.Common.Layout;
 using ScreenInStyle.Models.Common;
 using System;
 using System.Collections.Generic;
@@ -47,7 +48,7 @@ namespace ScreenInStyle.Models.PbyPPinP
 
         public override Regions GetRegions(Rectangle rootRegion)
         {
-            return GridLayoutImpl.GetRegionsImpl(rootRegion, Rows, Columns, CellMap);
+            return Grid.GetRegions(rootRegion, Rows, Columns, CellMap);
         }
 
         /// <summary>

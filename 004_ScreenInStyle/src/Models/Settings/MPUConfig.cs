@@ -1,0 +1,31 @@
+using System;
+
+namespace ScreenInStyle.Models.Settings {
+    /// <summary>
+    /// Mouse pointer utility switches. ConfigurationChanged tells the running utility to re-read them.
+    /// </summary>
+    public class MPUConfig {
+        public event EventHandler ConfigurationChanged;
+
+        public bool WarpEnabled { get; set; }
+        public bool SmoothEnabled { get; set; }
+        public bool PositionIndicatorEnabled { get; set; }
+
+        /// <summary>
+        /// With no argument, every switch is reset to off.
+        /// </summary>
+        public void init(MPUConfig config = null) {
+            if (config == null) {
+                config = new MPUConfig();
+            }
+            this.WarpEnabled = config.WarpEnabled;
+            this.SmoothEnabled = config.SmoothEnabled;
+            this.PositionIndicatorEnabled = config.PositionIndicatorEnabled;
+            this.NotifyChange();
+        }
+
+        public void NotifyChange() {
+            this.ConfigurationChanged?.Invoke(this, EventArgs.Empty);
+        }
+    }
+}
