@@ -105,7 +105,8 @@ namespace ScreenInStyle.Libs.Libminfo2
             int id = (edid[8] << 8) | edid[9];
             Manufacturer = new string(new[] { (char)('A' - 1 + ((id >> 10) & 0x1F)), (char)('A' - 1 + ((id >> 5) & 0x1F)), (char)('A' - 1 + (id & 0x1F)) });
             ProductCode = (ushort)(edid[10] | (edid[11] << 8));
-            Serial = BitConverter.ToUInt32(edid, 12).ToString();
+            uint serialNumber = BitConverter.ToUInt32(edid, 12);
+            Serial = serialNumber != 0 ? serialNumber.ToString() : string.Empty;
 
             // Four 18-byte descriptors; 0xFC holds the monitor name, 0xFF the serial string.
             for (int offset = 54; offset <= 108; offset += 18)
