@@ -99,4 +99,21 @@ public class FirmwareUpdateCacheTests
         Assert.Equal(kept, File.Exists(path));
         Assert.Equal(kept ? 1 : 0, new FirmwareUpdateStateStore(folder.StateFile).Load(UpdateFolder.Product).CachedEfw2Entries.Count);
     }
+
+    // A state file that cannot be read starts the store empty, and the next save replaces it.
+    [Theory]
+    [InlineData("null")]
+    [InlineData("{not json")]
+    [InlineData("[]")]
+    public void UnreadableStateFileStartsEmpty(string content)
+    {
+        using var folder = new UpdateFolder();
+        File.WriteAllText(folder.StateFile, content);
+
+        var store = new FirmwareUpdateStateStore(folder.StateFile);
+        Assert.Empty(store.LoadAll());
+        store.Save(UpdateFolder.Product, new ProductCheckState { LastCheckAtUtc = folder.Clock.UtcNow });
+
+        Assert.Equal(folder.Clock.UtcNow, new FirmwareUpdateStateStore(folder.StateFile).Load(UpdateFolder.Product).LastCheckAtUtc);
+    }
 }
