@@ -15,6 +15,13 @@ namespace ScreenInStyle
         {
             App.appController.ExitApp();
         }
+
+        public System.Windows.Threading.Dispatcher Dispatcher => System.Windows.Application.Current.Dispatcher;
+
+        public void Shutdown()
+        {
+            System.Windows.Application.Current.Shutdown();
+        }
     }
 
     public class LogManager
@@ -22,6 +29,11 @@ namespace ScreenInStyle
         public static ILog GetCurrentClassLogger()
         {
             return App.appController.logController.logger;
+        }
+
+        public static ILog GetLogger(System.Type type)
+        {
+            return log4net.LogManager.GetLogger(type);
         }
     }
 }

@@ -24,6 +24,7 @@ namespace ScreenInStyle.Controllers
         private List<string> _minTimeCandidates;
         private Dictionary<uint, string> _minColorTemperatureCandidates;
         private string _culture;
+        private string _sisInformationUrl;
         private List<Hotkey> _hotkeyCandidates;
         private List<Models.Common.ILayout> _slicerLayoutPresets;
         private List<Models.PbyPPinP.PbyPPinPLayout> _pbyppinpLayoutPresets;
@@ -91,6 +92,10 @@ namespace ScreenInStyle.Controllers
         {
             get { return _culture; }
         }
+        public string sisInformationUrl
+        {
+            get { return _sisInformationUrl; }
+        }
         public List<Hotkey> hotkeyCandidates
         {
             get { return _hotkeyCandidates; }
@@ -131,6 +136,7 @@ namespace ScreenInStyle.Controllers
             _minTimeCandidates = new List<string>();
             _minColorTemperatureCandidates = new Dictionary<uint, string>();
             _culture = string.Empty;
+            _sisInformationUrl = string.Empty;
         }
 
         /// <summary>
@@ -209,6 +215,9 @@ namespace ScreenInStyle.Controllers
                                                 Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture(_culture);
                                                 Thread.CurrentThread.CurrentUICulture = CultureInfo.CreateSpecificCulture(_culture);
                                             }
+                                            break;
+                                        case "sis_information_url":
+                                            _sisInformationUrl = value;
                                             break;
                                         case "all_color_modes":
                                             // The dictionary is replaced outright by the parsed

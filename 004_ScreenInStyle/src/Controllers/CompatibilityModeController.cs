@@ -1,7 +1,6 @@
 using log4net;
 using System.Linq;
 using System.Windows;
-using static ScreenInStyle.Models.Constants;
 using System.Net.NetworkInformation;
 
 namespace ScreenInStyle.Controllers

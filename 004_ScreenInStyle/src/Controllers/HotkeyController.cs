@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Runtime.Remoting.Messaging;
 using System.Security.RightsManagement;
 using System.Threading;
 using System.Windows.Controls;
@@ -69,7 +68,7 @@ namespace ScreenInStyle.Controllers
         /// Must run before any registration, because unregisterHotkey skips the Win32 call while
         /// the handle is still zero.
         /// </summary>
-        public void start(IntPtr hwnd, Settings.HotkeyDelay hotkeyDelay)
+        public void start(IntPtr hwnd, Models.Settings.HotkeyDelay hotkeyDelay)
         {
             _wndHandle = hwnd;
             if (App.appController.settingController.hotkeyConfig.hotkeyEnabled)
@@ -147,7 +146,7 @@ namespace ScreenInStyle.Controllers
                     IEnumerable<HotkeyAction> queriedAction = from action in _configHotkeyActions
                                                               where (action.modifierKey == modifierKey &&
                                                               action.keyCode == keyCode &&
-                                                              (action.actionType == HotkeyAction.ActionType.Input ||
+                                                              (action.actionType == HotkeyAction.ActionType.InputPortSwitch ||
                                                                 action.actionType == HotkeyAction.ActionType.ColorModeSwitch ||
                                                                 action.actionType == HotkeyAction.ActionType.MultiWindowLayoutSwitch))
                                                               select action;

@@ -24,6 +24,9 @@ namespace ScreenInStyle.Controllers
         {
             // The logger is named after LogController itself, so every message appears under one
             // logger name whichever class logs it.
+            // log4net.config beside the program says where the log is written.
+            ILoggerRepository repository = log4net.LogManager.GetRepository(Assembly.GetEntryAssembly());
+            XmlConfigurator.Configure(repository, new System.IO.FileInfo(System.IO.Path.Combine(System.AppContext.BaseDirectory, "log4net.config")));
             _logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         }
     }

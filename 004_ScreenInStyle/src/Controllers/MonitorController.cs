@@ -1,7 +1,5 @@
 using Newtonsoft.Json;
 using ScreenInStyle.Libs.Libemc;
-using ScreenInStyle.Libs.Libutil;
-using ScreenInStyle.Logging;
 using ScreenInStyle.Models;
 using ScreenInStyle.Properties;
 using ScreenInStyleCommon.MonitorManagement;

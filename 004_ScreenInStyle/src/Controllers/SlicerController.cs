@@ -7,7 +7,6 @@ using ScreenInStyle.Models.Common;
 using ScreenInStyle.Models.MousePointerUtility;
 using ScreenInStyle.Models.Settings;
 using ScreenInStyle.Models.Slicer;
-using ScreenInStyle.Resources;
 using ScreenInStyle.Views.Slicer;
 using System;
 using System.Collections.Generic;
@@ -15,7 +14,6 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Windows.Threading;
 using ScreenInStyleCommon.Common;
-using ScreenInStyleCommon.WindowInformation;
 
 namespace ScreenInStyle.Controllers
 {

@@ -198,7 +198,7 @@ try
 ExecInstaller(state.PackagePath);
 // Quit is only reached when Process.Start did not throw. A failed launch leaves the app running in
 // Failed.
-System.Windows.Application.Current?.Quit(); // インストーラー実行後はアプリを終了する
+Application.Current?.Quit(); // インストーラー実行後はアプリを終了する
 }
 catch (Exception e)
 {

@@ -1,4 +1,4 @@
-using ScreenInStyle.Common;
+using ScreenInStyleCommon.Common;
 
 namespace ScreenInStyle.Controllers
 {
@@ -8,6 +8,6 @@ namespace ScreenInStyle.Controllers
         /// Evaluated on every read, so it reflects whether settings or the update wizard is open at
         /// that moment.
         /// </summary>
-        public bool IsSuppressed => App.appController.windowController.isSetting() || App.appController.softwareUpdateWizardManager.IsWizardActive;
+        public bool Suppressed => App.appController.windowController.isSetting() || App.appController.softwareUpdateWizardManager.IsWizardActive;
     }
 }

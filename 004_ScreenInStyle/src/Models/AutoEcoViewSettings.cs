@@ -15,6 +15,8 @@ namespace ScreenInStyle.Models
             TYPE_UNKNOWN, 
             TYPE_3POINTS, 
             TYPE_VER2, 
+            // No Auto EcoView settings were read from the monitor.
+            OFF = TYPE_UNKNOWN,
         }
         
         /// <summary>

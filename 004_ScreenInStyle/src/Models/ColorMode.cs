@@ -9,6 +9,31 @@ namespace ScreenInStyle.Models
     public class ColorMode
     {
         /// <summary>
+        /// The program's colour-mode ids (keys of the capability data's all_color_modes).
+        /// </summary>
+        public enum ModeId : uint
+        {
+            Custom1 = 1,
+            Custom2 = 2,
+            EcoView = 3,
+            FineContrastSrgb = 4,
+            PaperMode = 5,
+            Movie = 6,
+            DicomSim = 7,
+            Rec709 = 8,
+            Dci = 9,
+            DisplayP3 = 10,
+        }
+
+        /// <summary>
+        /// Colour modes with a fixed role: Circadian adjusts the monitor in Custom2 (User2).
+        /// </summary>
+        public enum ColorModeId : uint
+        {
+            Circadian = (uint)ModeId.Custom2,
+        }
+
+        /// <summary>
         /// MCCSのCOLOR PARAMETERS COMMANDSの値に対応する列挙型。
         /// </summary>
         public enum ColorParams

@@ -154,8 +154,8 @@ namespace ScreenInStyle.Models
         /// <summary>
         /// The ports list is stored as given, not copied.
         /// </summary>
-        public static HotkeyAction getMultiWindowLayoutSwitchAction(Hotkey hotkey, Monitor monitor, uint? displayMode, uint? layout, uint? usbSelection, uint? soundSelection,
-                                                                    uint? pinpWindowPos, uint? pinpWindowSize, IReadOnlyList<uint> ports, bool isAny = false)
+        public static HotkeyAction getMultiWindowLayoutSwitchAction(Hotkey hotkey, Monitor monitor, uint? displayMode = null, uint? layout = null, uint? usbSelection = null, uint? soundSelection = null,
+                                                                    uint? pinpWindowPos = null, uint? pinpWindowSize = null, IReadOnlyList<uint> ports = null, bool isAny = false)
         {
            var action = new HotkeyAction()
             {

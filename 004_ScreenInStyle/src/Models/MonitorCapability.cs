@@ -16,6 +16,9 @@ namespace ScreenInStyle.Models
             Unknown = 0,
             Linear = 1,
             GammaCurve = 2,
+            // Measured on the monitor: a curved brightness curve is measured as gray, a linear one per RGB channel.
+            Gray = GammaCurve,
+            RGB = Linear,
         }
 
         public enum USBPowerDeliveryType
@@ -23,6 +26,40 @@ namespace ScreenInStyle.Models
             Unknown = 0,
             Normal = 1,
             High = 2,
+            PullDown = 3,
+            Unsupported = Unknown,
+        }
+
+        /// <summary>
+        /// Colour-mode ids, the same numbers as ColorMode.ModeId.
+        /// </summary>
+        public enum ColorModeType : uint
+        {
+            Custom01 = (uint)ColorMode.ModeId.Custom1,
+            Custom02 = (uint)ColorMode.ModeId.Custom2,
+            Paper = (uint)ColorMode.ModeId.PaperMode,
+            DICOM = (uint)ColorMode.ModeId.DicomSim,
+            Standard = 11,
+            Text = 12,
+            Theatre = 13,
+            Game = 14,
+            Photo = 15,
+            Cinema = 16,
+        }
+
+        /// <summary>
+        /// Input-port ids: the MCCS input source values (VCP 60h).
+        /// </summary>
+        public enum InputPort : uint
+        {
+            DSub1 = 0x01,
+            DSub2 = 0x02,
+            DVI1 = 0x03,
+            DVI2 = 0x04,
+            DisplayPort1 = 0x0F,
+            DisplayPort2 = 0x10,
+            HDMI1 = 0x11,
+            HDMI2 = 0x12,
         }
 
         private string _product;

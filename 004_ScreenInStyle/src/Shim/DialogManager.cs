@@ -3,6 +3,12 @@ using System.Threading.Tasks;
 
 namespace ScreenInStyle.Shim
 {
+    public interface IDialogManager
+    {
+        Task<bool> ShowDialogAsync();
+        void CloseDialog();
+    }
+
     /// <summary>
     /// Wraps one confirmation window that is passed in and reused for every dialog.
     /// </summary>

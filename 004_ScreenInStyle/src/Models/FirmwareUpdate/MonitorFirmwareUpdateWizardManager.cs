@@ -1,8 +1,6 @@
 using ScreenInStyle.Views;
 using ScreenInStyle.Views.Common;
 using ScreenInStyleCommon.FirmwareUpdate;
-using ScreenInStyleCommon.Properties;
-using ScreenInStyleCommon.ScreenInStyle;
 using System.Linq;
 using System.Windows;
 using ScreenInStyleCommon.UI.Common;

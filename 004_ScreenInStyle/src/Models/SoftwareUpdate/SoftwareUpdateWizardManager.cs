@@ -1,13 +1,11 @@
 using ScreenInStyle.Models.Server;
 using ScreenInStyle.Properties;
-using ScreenInStyle.Views.ViewModels.SoftwareUpdateWizardDialog;
 using ScreenInStyle.Views;
 using ScreenInStyleCommon;
 using System.Windows;
 using CommunityToolkit.Mvvm.Messaging;
 using log4net;
 using log4net.Repository.Hierarchy;
-using static ScreenInStyleCommon.Update.UpdateDialogProperties;
 using ScreenInStyle.Libs;
 using ScreenInStyle.Views.Common;
 using ScreenInStyleCommon.UI.Common;

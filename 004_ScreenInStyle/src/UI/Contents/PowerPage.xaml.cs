@@ -4,7 +4,6 @@ using ScreenInStyle.AppSettings;
 using ScreenInStyle.AppSettings.Capability;
 using ScreenInStyle.Controllers;
 using ScreenInStyle.Power.Setting;
-using ScreenInStyle.UI.Common;
 using ScreenInStyle.ViewModels.Shim;
 using ScreenInStyleCommon.UI;
 using System;

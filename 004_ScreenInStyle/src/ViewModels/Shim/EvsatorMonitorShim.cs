@@ -25,6 +25,10 @@ public interface IEvsatorMonitor
     Condition AutoEcoView { set; get; }
 
     Condition Power { get; }
+
+    void ShowSpecialInformation();
+    void HideSpecialInformation();
+    nint GetMonitorHandle();
 }
 
 /// <summary>

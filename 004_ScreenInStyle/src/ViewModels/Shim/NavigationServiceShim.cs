@@ -1,11 +1,15 @@
 using ScreenInStyle.Controllers;
-using ScreenInStyle.Views.Pages.Setting;
-using ScreenInStyleCommon.AppState;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
 namespace ScreenInStyle.ViewModels.Shim
 {
+    public interface INavigationService
+    {
+        Task GoToAsync(ShellNavigationState state);
+        Task GoToAsync(ShellNavigationState state, Dictionary<string, object> parameters);
+    }
+
     public class NavigationServiceShim : INavigationService
     {
         public Task GoToAsync(ShellNavigationState state) => GoToAsync(state, new Dictionary<string, object>());

@@ -6,9 +6,7 @@ using ScreenInStyle.Controllers;
 using ScreenInStyle.Models;
 using ScreenInStyle.Models.SystemHelpers;
 using ScreenInStyle.Views.Common;
-using ScreenInStyle.Views.Pages.Common;
 using ScreenInStyle.Views.Pages.SoftwareUpdate;
-using ScreenInStyle.Views.Templates;
 using ScreenInStyleCommon.SoftwareUpdate;
 
 namespace ScreenInStyle.ViewModels.SoftwareUpdate

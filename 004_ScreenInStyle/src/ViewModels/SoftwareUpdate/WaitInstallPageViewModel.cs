@@ -3,9 +3,7 @@ using ScreenInStyle.Controllers;
 using ScreenInStyle.Models;
 using ScreenInStyle.Models.SystemHelpers;
 using ScreenInStyle.Views.Common;
-using ScreenInStyle.Views.Pages.Common;
 using ScreenInStyle.Views.Pages.SoftwareUpdate;
-using ScreenInStyle.Views.Templates;
 
 namespace ScreenInStyle.ViewModels.SoftwareUpdate
 {

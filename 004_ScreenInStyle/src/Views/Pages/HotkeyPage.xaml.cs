@@ -443,7 +443,7 @@ namespace ScreenInStyle.Views.Pages
                 App.appController.windowController.temporaryAction = HotkeyAction.getMultiWindowLayoutSwitchAction(
                     (Hotkey)hotkeyComboBox.SelectedItem,
                     item.Monitor,
-                    isAnySerial: isAnySerial(item.Serial)
+                    isAny: isAnySerial(item.Serial)
                     );
                 App.appController.windowController.switchPage(WindowController.WindowType.HotkeyMultiWindowLayoutSelect, false);
             }

@@ -2,7 +2,6 @@ using ScreenInStyle.AppSettings;
 using ScreenInStyle.AppSettings.Capability;
 using ScreenInStyle.Controllers;
 using ScreenInStyle.Shim;
-using ScreenInStyle.Tools;
 using ScreenInStyle.UI.Contents;
 using ScreenInStyle.ViewModels.Shim;
 using ScreenInStyle.Views.CompatibilityMode;

@@ -1,5 +1,4 @@
 using ScreenInStyle.AppSettings;
-using ScreenInStyle.Tools;
 using ScreenInStyle.UI.Contents;
 using System.Windows;
 using System.Windows.Controls;

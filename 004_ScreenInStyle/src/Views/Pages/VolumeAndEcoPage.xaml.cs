@@ -1,7 +1,6 @@
 using ScreenInStyle.Libs;
 using ScreenInStyle.Libs.Emerror;
 using ScreenInStyle.Libs.Libemc;
-using ScreenInStyle.Libs.Notify;
 using ScreenInStyle.Models;
 using ScreenInStyle.Properties;
 using ScreenInStyle.Views.Common;
