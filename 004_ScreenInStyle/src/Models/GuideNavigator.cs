@@ -55,7 +55,7 @@ namespace ScreenInStyle.Models
                 {
                     // If Process.Start throws, tcs is never set and the returned task does not
                     // complete.
-                    Process.Start(url);
+                    Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
                     tcs.SetResult(true);
                 }
                 else

@@ -460,3 +460,54 @@ namespace ScreenInStyle.Views.Pages
         }
     }
 }
+
+namespace ScreenInStyle.Views.Pages
+{
+    /// <summary>
+    /// VolumeAndEcoPage.xaml の相互作用ロジック
+    /// </summary>
+    public partial class VolumeAndEcoPage : System.Windows.Controls.UserControl
+    {
+        /// <summary>Set by the home page before it switches to this page.</summary>
+        public Monitor SelectedMonitor;
+
+        private readonly VolumeAndEcoPageViewModel _viewModel = new VolumeAndEcoPageViewModel();
+
+        public VolumeAndEcoPage()
+        {
+            InitializeComponent();
+
+            usbNotConnectedLabel.Content = ScreenInStyleCommon.Resources.Strings.AppStrings.note_volumeAndEco_usbNotConnected;
+            unavailableEcoViewLabel.Content = ScreenInStyleCommon.Resources.Strings.AppStrings.note_volumeAndEco_unavailableEcoView;
+            volumeUnavailableLabel.Content = ScreenInStyleCommon.Resources.Strings.AppStrings.note_volumeAndEco_volumeUnavailable;
+            audioUsageInformationLabel.Content = ScreenInStyleCommon.Resources.Strings.AppStrings.note_volumeAndEco_audioUsageInformation;
+            volumeLabel.Content = ScreenInStyleCommon.Resources.Strings.AppStrings.volume;
+            autoEcoViewLabel.Content = ScreenInStyleCommon.Resources.Strings.AppStrings.autoEcoView;
+            ecoViewOptimizerLabel.Content = ScreenInStyleCommon.Resources.Strings.AppStrings.ecoViewOptimizer2;
+            ecoViewSenseLabel.Content = ScreenInStyleCommon.Resources.Strings.AppStrings.ecoViewSense;
+            autoEcoViewOnRadioButton.Content = ecoViewOptimizerOnRadioButton.Content = ecoViewSenseOnRadioButton.Content = ScreenInStyleCommon.Resources.Strings.AppStrings.on;
+            autoEcoViewOffRadioButton.Content = ecoViewOptimizerOffRadioButton.Content = ecoViewSenseOffRadioButton.Content = ScreenInStyleCommon.Resources.Strings.AppStrings.off;
+            undoButton.Content = ScreenInStyleCommon.Resources.Strings.AppStrings.undoSettings;
+            okButton.Content = ScreenInStyleCommon.Resources.Strings.AppStrings.ok;
+
+            // OK saves through the view model and then returns to the home page.
+            _viewModel.OkExecute += () => App.appController.windowController.switchPage(Controllers.WindowController.WindowType.Home, true);
+            this.DataContext = _viewModel;
+        }
+
+        private void UserControl_IsVisibleChanged(object sender, System.Windows.DependencyPropertyChangedEventArgs e)
+        {
+            if ((bool)e.NewValue)
+            {
+                lock (App.appController.monitorController.lockObject)
+                {
+                    _viewModel.Update(SelectedMonitor);
+                }
+            }
+            else
+            {
+                _viewModel.Reset();
+            }
+        }
+    }
+}
