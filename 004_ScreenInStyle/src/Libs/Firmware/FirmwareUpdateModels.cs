@@ -1,4 +1,4 @@
-using Emerror;
+using ScreenInStyle.Libs.Emerror;
 using ScreenInStyleCommon.FirmwareUpdate;
 
 namespace ScreenInStyle.Libs.Firmware;
