@@ -20,6 +20,23 @@ public struct CGPoint
     public override string ToString() => $"{{X={X}, Y={Y}}}";
 }
 
+public struct CGSize
+{
+    public CGSize(nfloat width, nfloat height)
+    {
+        Width = width;
+        Height = height;
+    }
+
+    public CGSize(double width, double height) : this((nfloat)width, (nfloat)height) { }
+
+    public nfloat Width { get; set; }
+
+    public nfloat Height { get; set; }
+
+    public override string ToString() => $"{{Width={Width}, Height={Height}}}";
+}
+
 public struct CGRect
 {
     public CGRect(nfloat x, nfloat y, nfloat width, nfloat height)

@@ -4,7 +4,6 @@ using ScreenInStyle.AppSettings;
 using ScreenInStyle.AutoColorMode.Setting;
 using ScreenInStyle.Common;
 using ScreenInStyle.MonitorManagement;
-using ZenlaLio.Core;
 using static ZenlaLio.Emc;
 using NLog;
 

@@ -168,7 +168,7 @@ namespace ScreenInStyle.MyColor
         {
             // Only a power-on change triggers a run. The NewValue cast assumes power changes carry
             // a Condition.
-            if (changes.Any(x => x.State == MonitorState.Power && (Condition)x.NewValue == Condition.On))
+            if (changes.Any(x => x.State == ObserveStates.Power && (Condition)x.NewValue == Condition.On))
             {
                 logger_.Info("Monitor state changed.");
                 ApplySettings(true);
@@ -191,13 +191,13 @@ namespace ScreenInStyle.MyColor
                 var names = string.Join(Environment.NewLine, key_lock.Select(x => x.Item1.DisplayProduct + " (" + x.Item1.Serial + ")"));
                 // The current time in the id keeps each notification distinct, so repeated runs do
                 // not replace each other.
-                notification_service_.ShowNotification(new NotificationData(Resources.Strings.AppStrings.myColorSettingNotificationTitle, Resources.Strings.AppStrings.myColorSettingNotificationKeyLock + Environment.NewLine + names, $"mycolor_keylocked_monitors_{DateTime.Now}"));
+                notification_service_.ShowNotification(new NotificationData(ScreenInStyleCommon.Resources.Strings.AppStrings.myColorSettingNotificationTitle, ScreenInStyleCommon.Resources.Strings.AppStrings.myColorSettingNotificationKeyLock + Environment.NewLine + names, $"mycolor_keylocked_monitors_{DateTime.Now}"));
             }
 
             if (dicom.Any())
             {
                 var names = string.Join(Environment.NewLine, dicom.Select(x => x.Item1.DisplayProduct + " (" + x.Item1.Serial + ")"));
-                notification_service_.ShowNotification(new NotificationData(Resources.Strings.AppStrings.myColorSettingNotificationTitle, Resources.Strings.AppStrings.myColorSettingNotificationDICOM + Environment.NewLine + names, $"mycolor_dicom_monitors_{DateTime.Now}"));
+                notification_service_.ShowNotification(new NotificationData(ScreenInStyleCommon.Resources.Strings.AppStrings.myColorSettingNotificationTitle, ScreenInStyleCommon.Resources.Strings.AppStrings.myColorSettingNotificationDICOM + Environment.NewLine + names, $"mycolor_dicom_monitors_{DateTime.Now}"));
             }
         }
     }

@@ -1,5 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
+using Point = System.Drawing.Point;
 using ScreenInStyle.AppSettings;
 using ScreenInStyle.Common.Layout;
 using ScreenInStyle.MonitorManagement;

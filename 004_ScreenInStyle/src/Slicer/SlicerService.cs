@@ -1,4 +1,5 @@
 using System.Drawing;
+using Point = System.Drawing.Point;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using ScreenInStyle.AppSettings;
@@ -394,7 +395,7 @@ internal class SlicerService(
     {
         // The first screen whose working area contains the point wins. Rectangle.Contains excludes
         // the right and bottom edges, and points outside every working area give null.
-        return screens.FirstOrDefault(s => s.Value.Screen.WorkingArea.Contains(new(cursorPoint.X, cursorPoint.Y))).Value;
+        return screens.FirstOrDefault(s => s.Value.Screen.WorkingArea.Contains(new Point(cursorPoint.X, cursorPoint.Y))).Value;
     }
 
     /// <summary>

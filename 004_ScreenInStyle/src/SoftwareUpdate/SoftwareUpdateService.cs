@@ -8,9 +8,10 @@ using NLog;
 using ScreenInStyle.AppSettings;
 using ScreenInStyle.AppSettings.Capability;
 using ScreenInStyle.Notification;
-using ScreenInStyle.Resources.Strings;
-using ScreenInStyle.SoftwareUpdate.State;
-using ScreenInStyle.SystemUtils;
+using ScreenInStyleCommon.Resources.Strings;
+using ScreenInStyleCommon.SoftwareUpdate;
+using ScreenInStyleCommon.SoftwareUpdate.State;
+using ScreenInStyleCommon.SystemUtils;
 using ScreenInStyle.UI.Contents.SoftwareUpdateWizard;
 
 using System.Diagnostics;

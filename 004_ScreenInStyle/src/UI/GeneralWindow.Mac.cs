@@ -205,7 +205,7 @@ partial class GeneralWindow
         }
         
         // The Status level keeps the window above normal-level windows.
-        NSWindowLevel level = FrontMost_ ? NSWindowLevel.Status : NSWindowLevel.Normal;
+        NSWindowLevel level = FrontMost_ ? NSWindowLevel.StatusWindowLevel : NSWindowLevel.NormalWindowLevel;
         NativeWindow.WindowLevel = level;
     }
 

@@ -126,20 +126,20 @@ internal class SpecialKeyTap
     /// </summary>
     static Hotkey.Keys? ConvertKeyCodeToSpecialKey(long key_code) => key_code switch
     {
-        107 => Hotkey.Keys.BrightnessDown, // 輝度調整キー
-        113 => Hotkey.Keys.BrightnessUp, // 輝度調整キー
-        144 => Hotkey.Keys.BrightnessUp, // 輝度調整キー
-        145 => Hotkey.Keys.BrightnessDown, // 輝度調整キー
+        107 => Hotkey.Keys.SpecialBrightnessDown, // 輝度調整キー
+        113 => Hotkey.Keys.SpecialBrightnessUp, // 輝度調整キー
+        144 => Hotkey.Keys.SpecialBrightnessUp, // 輝度調整キー
+        145 => Hotkey.Keys.SpecialBrightnessDown, // 輝度調整キー
         _ => null
     };
 
     static Hotkey.Keys? ToKeys(NXKeyType key) => key switch
     {
-        NXKeyType.Mute => Hotkey.Keys.VolumeMute,
-        NXKeyType.SoundUp => Hotkey.Keys.VolumeUp,
-        NXKeyType.SoundDown => Hotkey.Keys.VolumeDown,
-        NXKeyType.BrightnessUp => Hotkey.Keys.BrightnessUp,
-        NXKeyType.BrightnessDown => Hotkey.Keys.BrightnessDown,
+        NXKeyType.Mute => Hotkey.Keys.SpecialVolumeMute,
+        NXKeyType.SoundUp => Hotkey.Keys.SpecialVolumeUp,
+        NXKeyType.SoundDown => Hotkey.Keys.SpecialVolumeDown,
+        NXKeyType.BrightnessUp => Hotkey.Keys.SpecialBrightnessUp,
+        NXKeyType.BrightnessDown => Hotkey.Keys.SpecialBrightnessDown,
         _ => null
     };
 

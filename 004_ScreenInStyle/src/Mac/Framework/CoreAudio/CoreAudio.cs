@@ -52,7 +52,7 @@ internal class CoreAudio
         NativeMethods.AudioObjectGetPropertyDataSize(in_object_id, ref in_address, 0, IntPtr.Zero, out var size).ThrowIfFailed();
 
         // Get the actual data
-        NativeMethods.AudioObjectGetPropertyData(in_object_id, ref in_address, 0, IntPtr.Zero, ref size, out var val).ThrowIfFailed();
+        NativeMethods.AudioObjectGetPropertyData(in_object_id, ref in_address, 0, IntPtr.Zero, ref size, out uint val).ThrowIfFailed();
 
         // Create AudioObjectID based on value
         value = new AudioObjectID(val);
@@ -68,7 +68,7 @@ internal class CoreAudio
         var size = (uint)IntPtr.Size;
         // The data size is the size of one pointer, because the property yields a CFString
         // reference rather than inline bytes.
-        var result = NativeMethods.AudioObjectGetPropertyData(in_object_id, ref in_address, 0, IntPtr.Zero, ref size, out var out_data);
+        var result = NativeMethods.AudioObjectGetPropertyData(in_object_id, ref in_address, 0, IntPtr.Zero, ref size, out nint out_data);
         // On failure the out value is the empty string and the status is handed back unchanged.
         if (!result.IsSuccessful) {
             value = string.Empty;

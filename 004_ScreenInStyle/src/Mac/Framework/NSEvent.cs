@@ -1,0 +1,35 @@
+using Foundation;
+using ObjCRuntime;
+
+namespace ScreenInStyle.Mac.Framework
+{
+    /// <summary>
+    /// Wraps a native NSEvent, read by direct message sends.
+    /// </summary>
+    internal class NSEvent
+    {
+        public nint Handle { get; }
+
+        public NSEventType Type => (NSEventType)ObjCHelper.NUInt_Send(Handle, "type");
+
+        public NSEventSubType SubType => (NSEventSubType)ObjCHelper.Int16_Send(Handle, "subtype");
+
+        public long Data1 => ObjCHelper.Int64_Send(Handle, "data1");
+
+        public nuint ModifierFlags => ObjCHelper.NUInt_Send(Handle, "modifierFlags");
+
+        /// <summary>
+        /// The NSEvent of a CGEventRef ([NSEvent eventWithCGEvent:]).
+        /// </summary>
+        public static NSEvent EventWithCGEvent(nint cg_event)
+        {
+            var objc_class = ObjCRuntime.Class.GetHandle("NSEvent");
+            return new NSEvent(ObjCHelper.IntPtr_Send(objc_class, "eventWithCGEvent:", cg_event));
+        }
+
+        NSEvent(nint handle)
+        {
+            Handle = handle;
+        }
+    }
+}
