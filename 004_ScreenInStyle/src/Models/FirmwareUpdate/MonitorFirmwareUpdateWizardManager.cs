@@ -1,8 +1,6 @@
 using ScreenInStyle.Views;
 using ScreenInStyle.Views.Common;
 using ScreenInStyleCommon.FirmwareUpdate;
-using ScreenInStyleCommon.Properties;
-using ScreenInStyleCommon.ScreenInStyle;
 using System.Linq;
 using System.Windows;
 using ScreenInStyleCommon.UI.Common;
@@ -85,7 +83,7 @@ namespace ScreenInStyle.Models.FirmwareUpdate
 
         #region private members
 
-        private IDispatcherAdapter dispatcher_ = new WpfDispatcherAdapter(Application.Current.Dispatcher);
+        private IDispatcherAdapter dispatcher_ = new WpfDispatcherAdapter(System.Windows.Application.Current.Dispatcher);
 
         private MonitorFirmwareUpdateWizardDialog? window_;
 
