@@ -27,6 +27,25 @@ namespace ScreenInStyle.Mac.Framework
             return new NSEvent(ObjCHelper.IntPtr_Send(objc_class, "eventWithCGEvent:", cg_event));
         }
 
+        /// <summary>
+        /// The NSEvent class itself, for its class properties.
+        /// </summary>
+        public static NSEvent Global { get; } = new NSEvent(ObjCRuntime.Class.GetHandle("NSEvent"));
+
+        /// <summary>
+        /// The mouse pointer ([NSEvent mouseLocation], bottom-left origin) in screen coordinates with a top-left
+        /// origin on the primary screen, as MonitorManagement.Screen bounds are.
+        /// </summary>
+        public System.Drawing.Point MouseLocation
+        {
+            get
+            {
+                var location = ObjCHelper.CGPoint_Send(Handle, "mouseLocation");
+                var primary_height = MonitorManagement.Screen.AllScreens.FirstOrDefault(x => x.IsPrimary)?.Bounds.Height ?? 0;
+                return new System.Drawing.Point((int)location.X, primary_height - (int)location.Y);
+            }
+        }
+
         NSEvent(nint handle)
         {
             Handle = handle;

@@ -21,7 +21,7 @@ namespace ScreenInStyle.UI.Contents
             InitializeComponent();
 
             // バインディングコンテキストに VersionPageViewModel を設定する
-            BindingContext = new VersionPageViewModel(swup_service, app_setting_service, Dispatcher);
+            BindingContext = new VersionPageViewModel(swup_service, app_setting_service, new MauiDispatcherAdapter(Dispatcher));
         }
     }
 }

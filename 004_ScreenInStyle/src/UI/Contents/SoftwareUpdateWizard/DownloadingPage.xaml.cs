@@ -1,4 +1,4 @@
-using ScreenInStyle.SoftwareUpdate;
+using ScreenInStyleCommon.SoftwareUpdate;
 using CommunityToolkit.Maui.Core;
 
 namespace ScreenInStyle.UI.Contents.SoftwareUpdateWizard;

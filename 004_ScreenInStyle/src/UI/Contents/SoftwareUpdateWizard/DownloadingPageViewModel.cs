@@ -2,8 +2,8 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.Dispatching;
-using ScreenInStyle.SoftwareUpdate;
-using ScreenInStyle.SoftwareUpdate.State;
+using ScreenInStyleCommon.SoftwareUpdate;
+using ScreenInStyleCommon.SoftwareUpdate.State;
 
 namespace ScreenInStyle.UI.Contents.SoftwareUpdateWizard;
 

@@ -1,6 +1,6 @@
 using CommunityToolkit.Maui;
-using ScreenInStyle.SoftwareUpdate;
-using ScreenInStyle.SystemUtils;
+using ScreenInStyleCommon.SoftwareUpdate;
+using ScreenInStyleCommon.SystemUtils;
 
 namespace ScreenInStyle.UI.Contents.SoftwareUpdateWizard;
 

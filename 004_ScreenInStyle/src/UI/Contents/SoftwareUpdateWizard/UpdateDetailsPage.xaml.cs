@@ -1,5 +1,5 @@
-using ScreenInStyle.SoftwareUpdate;
-using ScreenInStyle.SystemUtils;
+using ScreenInStyleCommon.SoftwareUpdate;
+using ScreenInStyleCommon.SystemUtils;
 
 namespace ScreenInStyle.UI.Contents.SoftwareUpdateWizard;
 public partial class UpdateDetailsPage : ContentPage

@@ -1,7 +1,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using ScreenInStyle.SoftwareUpdate;
-using ScreenInStyle.SystemUtils;
+using ScreenInStyleCommon.SoftwareUpdate;
+using ScreenInStyleCommon.SystemUtils;
 
 namespace ScreenInStyle.UI.Contents.SoftwareUpdateWizard;
 

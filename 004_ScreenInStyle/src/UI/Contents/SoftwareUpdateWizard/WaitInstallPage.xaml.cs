@@ -1,5 +1,5 @@
 using NLog;
-using ScreenInStyle.SoftwareUpdate;
+using ScreenInStyleCommon.SoftwareUpdate;
 
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
