@@ -78,7 +78,7 @@ namespace Microsoft.Maui
             new(ElementCommandMapper)
             {
                 [nameof(IApplication.OpenWindow)] = (handler, _, args) => handler.CreateWindow((args as OpenWindowRequest)?.State),
-                [nameof(IApplication.CloseWindow)] = (_, _, args) => (args as IWindow)?.Destroying(),
+                [nameof(IApplication.CloseWindow)] = (_, _, args) => CloseWindow(args as IWindow),
                 ["Terminate"] = (handler, _, _) => handler.PlatformView.Terminate(),
             };
 
@@ -88,6 +88,17 @@ namespace Microsoft.Maui
 
         protected override UIApplication CreatePlatformElement() => UIApplication.SharedApplication!;
 
+        internal static void CloseWindow(IWindow? window)
+        {
+            if (window == null)
+                return;
+            Console.Error.WriteLine($"UIApplication: window closed: {Describe(window)}");
+            window.Destroying();
+        }
+
+        private static string Describe(IWindow window)
+            => window is Microsoft.Maui.Controls.Window { Page: { } page } ? $"{window.GetType().Name} ({page.GetType().Name})" : window.GetType().Name;
+
         /// <summary>
         /// Makes the window the application asks for (the requested one, or its first) as a new
         /// scene does on a Mac.
@@ -95,6 +106,7 @@ namespace Microsoft.Maui
         internal void CreateWindow(IPersistedState? state)
         {
             var window = VirtualView.CreateWindow(new ActivationState(MauiContext!, state ?? new PersistedState()));
+            Console.Error.WriteLine($"UIApplication: window opened: {Describe(window)}");
             window.Created();
             if (state != null)
                 window.Activated();

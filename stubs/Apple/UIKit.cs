@@ -1,4 +1,4 @@
-// Stands in for UIKit of the Apple bindings: UIApplication.Main as the host (creates the app delegate, drives launch, runs the main loop until termination; prints the menu-bar icon menus and the main menu, and clicks the item whose title is typed on stdin), menus, windows, text fields, pickers, colours, images.
+// Stands in for UIKit of the Apple bindings: UIApplication.Main as the host (creates the app delegate, drives launch, runs the main loop until termination; prints the menu-bar icon menus and the main menu, and clicks the item whose title is typed on stdin, or the frontmost window's close button), menus, windows, text fields, pickers, colours, images.
 using System.Runtime.InteropServices;
 using CoreFoundation;
 using Foundation;
@@ -114,7 +114,7 @@ public class UIApplication : UIResponder
         }
         if (MainMenu != null)
             Console.Error.WriteLine($"UIApplication: main menu: {string.Join(" | ", MainMenu.Children.OfType<UIMenu>().Select(m => $"{m.Title} [{string.Join(", ", m.Children.Select(c => c.Title))}]"))}");
-        Console.Error.WriteLine("UIApplication: type a menu item's title and Enter to click it.");
+        Console.Error.WriteLine("UIApplication: type a menu item's title and Enter to click it (\"Close Window\" clicks the frontmost window's close button).");
     }
 
     internal void ClickMenuItem(string title)
@@ -136,6 +136,13 @@ public class UIApplication : UIResponder
         {
             Console.Error.WriteLine($"UIApplication: clicked \"{action.Title}\" in the main menu.");
             action.Perform();
+            return;
+        }
+        if (string.Equals(title, "Close Window", StringComparison.OrdinalIgnoreCase))
+        {
+            // The close button of the frontmost (last opened) window.
+            if ((Delegate as Microsoft.Maui.IPlatformApplication)?.Application?.Windows.LastOrDefault() is { } window)
+                Microsoft.Maui.HostApplicationHandler.CloseWindow(window);
             return;
         }
         Console.Error.WriteLine($"UIApplication: no menu item \"{title}\".");
