@@ -1,30 +1,30 @@
 namespace ScreenInStyle.UI;
 
 /// <summary>
-/// The window's style; GeneralWindow casts it to and from the native NSWindowStyleMask, so the values are the same bits.
+/// ウィンドウのスタイル (値は NSWindowStyleMask と同じ)
 /// </summary>
-[Flags]
 public enum WindowStyle : ulong
 {
     Borderless = 0,
     Titled = 1,
+    Resizable = 8
 }
 
 /// <summary>
-/// Where a window is placed relative to another.
+/// 基準のウィンドウに対する重なり順
 /// </summary>
 public enum WindowOrder
 {
     Above,
-    Below,
+    Below
 }
 
 /// <summary>
-/// The title-bar (traffic-light) buttons.
+/// ウィンドウのタイトルバーボタン
 /// </summary>
 public enum WindowControlButton
 {
     Close,
     Minimize,
-    Maximize,
+    Maximize
 }
