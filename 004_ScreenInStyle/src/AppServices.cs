@@ -14,7 +14,7 @@ using ScreenInStyle.Notification;
 using ScreenInStyle.Slicer;
 using ScreenInStyle.Slicer.Views;
 using ScreenInStyle.SoftwareUpdate;
-using ScreenInStyle.SoftwareUpdate.Models;
+using ScreenInStyleCommon.SoftwareUpdate;
 using ScreenInStyle.SystemUtils;
 using ScreenInStyle.UI;
 using ScreenInStyle.UI.Contents;
