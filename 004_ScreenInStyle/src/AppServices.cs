@@ -151,12 +151,15 @@ static class AppServices
         services.AddTransient<AppShell>();
         services.AddTransient<AppShellViewModel>();
         services.AddTransient<MainPage>();
+        // MainPage takes its view model as IMainPageViewModel.
+        services.AddTransient<IMainPageViewModel>(x => x.GetRequiredService<MainPageViewModel>());
         // Each MainPageViewModel gets its own ten-second IntervalTimer instead of a shared
         // registration, so each page instance polls on its own timer.
         services.AddTransient<MainPageViewModel>(x => new MainPageViewModel(x.GetRequiredService<IMonitorService>(), x.GetRequiredService<IAppSettingsService>(), x.GetRequiredService<ISoftwareUpdateService>(), x.GetRequiredService<IDispatcher>(), x.GetRequiredService<INavigationService>(), new IntervalTimer(TimeSpan.FromSeconds(10))));
         services.AddTransient<VersionPage>();
         services.AddTransient<VolumeAndEcoPage>();
         services.AddTransient<ColorAdjustPage>();
+        services.AddTransient<ColorAdjustPageViewModel>();
         services.AddTransient<HotkeyPage>();
         services.AddTransient<HotkeyPageViewModel>();
         services.AddTransient<MyColorSettingPage>();
