@@ -59,7 +59,7 @@ public class AppDelegate : MauiUIApplicationDelegate
         builder.RemoveMenu(UIMenuIdentifier.Services.GetConstant());
 
         // ヘルプメニュー項目
-        var helpAction = UIAction.Create(ScreenInStyle.Resources.Strings.AppStrings.help, null, "screeninstyle.help", (action) =>
+        var helpAction = UIAction.Create(ScreenInStyleCommon.Resources.Strings.AppStrings.help, null, "screeninstyle.help", (action) =>
         {
             OpenHelp();
         });

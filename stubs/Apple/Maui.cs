@@ -52,7 +52,10 @@ namespace Microsoft.Maui
         public virtual void OnActivated(UIApplication application)
         {
             foreach (var window in Application.Windows)
-                window.Activated();
+            {
+                if (window is Microsoft.Maui.Controls.Window { IsActivated: false })
+                    window.Activated();
+            }
         }
 
         public virtual void WillTerminate(UIApplication application)
@@ -78,7 +81,7 @@ namespace Microsoft.Maui
             new(ElementCommandMapper)
             {
                 [nameof(IApplication.OpenWindow)] = (handler, _, args) => handler.CreateWindow((args as OpenWindowRequest)?.State),
-                [nameof(IApplication.CloseWindow)] = (_, _, args) => CloseWindow(args as IWindow),
+                [nameof(IApplication.CloseWindow)] = (handler, _, args) => CloseWindow(handler.VirtualView, args as IWindow),
                 ["Terminate"] = (handler, _, _) => handler.PlatformView.Terminate(),
             };
 
@@ -88,9 +91,12 @@ namespace Microsoft.Maui
 
         protected override UIApplication CreatePlatformElement() => UIApplication.SharedApplication!;
 
-        internal static void CloseWindow(IWindow? window)
+        /// <summary>
+        /// A window that is not open (any more) is left alone.
+        /// </summary>
+        internal static void CloseWindow(IApplication application, IWindow? window)
         {
-            if (window == null)
+            if (window == null || !application.Windows.Contains(window))
                 return;
             Console.Error.WriteLine($"UIApplication: window closed: {Describe(window)}");
             window.Destroying();

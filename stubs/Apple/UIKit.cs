@@ -1,4 +1,4 @@
-// Stands in for UIKit of the Apple bindings: UIApplication.Main as the host (creates the app delegate, drives launch, runs the main loop until termination; prints the menu-bar icon menus and the main menu, and clicks the item whose title is typed on stdin, or the frontmost window's close button), menus, windows, text fields, pickers, colours, images.
+// Stands in for UIKit of the Apple bindings: UIApplication.Main as the host (creates the app delegate, drives launch, runs the main loop until termination; prints the menu-bar icon menus and the main menu, and clicks the item whose title is typed on stdin, or "Close <page>" for the close button of the window showing that page), menus, windows, text fields, pickers, colours, images.
 using System.Runtime.InteropServices;
 using CoreFoundation;
 using Foundation;
@@ -114,7 +114,7 @@ public class UIApplication : UIResponder
         }
         if (MainMenu != null)
             Console.Error.WriteLine($"UIApplication: main menu: {string.Join(" | ", MainMenu.Children.OfType<UIMenu>().Select(m => $"{m.Title} [{string.Join(", ", m.Children.Select(c => c.Title))}]"))}");
-        Console.Error.WriteLine("UIApplication: type a menu item's title and Enter to click it (\"Close Window\" clicks the frontmost window's close button).");
+        Console.Error.WriteLine("UIApplication: type a menu item's title and Enter to click it; \"Close AppShell\" clicks the close button of the window showing that page.");
     }
 
     internal void ClickMenuItem(string title)
@@ -138,12 +138,19 @@ public class UIApplication : UIResponder
             action.Perform();
             return;
         }
-        if (string.Equals(title, "Close Window", StringComparison.OrdinalIgnoreCase))
+        if (title.StartsWith("Close ", StringComparison.OrdinalIgnoreCase)
+            && (Delegate as Microsoft.Maui.IPlatformApplication)?.Application is { } maui_application)
         {
-            // The close button of the frontmost (last opened) window.
-            if ((Delegate as Microsoft.Maui.IPlatformApplication)?.Application?.Windows.LastOrDefault() is { } window)
-                Microsoft.Maui.HostApplicationHandler.CloseWindow(window);
-            return;
+            // The close button of the open window whose page (or window) type has that name.
+            var name = title["Close ".Length..].Trim();
+            var window = maui_application.Windows.FirstOrDefault(w =>
+                w is Microsoft.Maui.Controls.Window { Page: { } page } && string.Equals(page.GetType().Name, name, StringComparison.OrdinalIgnoreCase)
+                || string.Equals(w.GetType().Name, name, StringComparison.OrdinalIgnoreCase));
+            if (window != null)
+            {
+                Microsoft.Maui.HostApplicationHandler.CloseWindow(maui_application, window);
+                return;
+            }
         }
         Console.Error.WriteLine($"UIApplication: no menu item \"{title}\".");
     }
