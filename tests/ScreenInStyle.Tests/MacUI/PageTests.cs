@@ -56,6 +56,20 @@ public class PageTests : IDisposable
     }
 
     [Fact]
+    public async Task MainPageKeepsRestrictedMenusClosed()
+    {
+        app_ = await MacUiApp.Start();
+        var restrictions = app_.Mac.Settings.MenuRestrictions;
+        restrictions.Slicer = true;
+        restrictions.ColorAdjust = true;
+
+        var view_model = (MainPageViewModel)app_.Get<MainPage>().BindingContext;
+
+        Assert.Equal((false, true), (view_model.NavigateCommand.CanExecute("//Slicer"), view_model.NavigateCommand.CanExecute("//Hotkey")));
+        Assert.Equal((false, true), (view_model.NavigateWithMonitorCommand.CanExecute("//ColorAdjust"), view_model.NavigateWithMonitorCommand.CanExecute("//VolumeAndEco")));
+    }
+
+    [Fact]
     public async Task ColorAdjustPageChangesColorModeAndBrightness()
     {
         app_ = await MacUiApp.Start();
