@@ -50,11 +50,12 @@ namespace ScreenInStyle.Controllers
                 mousePointer = new MousePointer();
                 IScreenInformation screenInformation = new ScreenInformation();
                 ptOperator = new PointerOperator(mousePointer, screenInformation, monitorController, mpuConfig);
-                ptLocator = new LocationIndicator(mousePointer);
 
                 // The dispatcher is started before events are set up, so the first mouse move
                 // finds a dispatcher to post to.
                 mtDispatcher.Start();
+                // The locator window belongs to the dispatcher thread, where its Trigger runs.
+                ptLocator = mtDispatcher.Dispatcher!.Invoke(() => new LocationIndicator(mousePointer));
 
                 SetupEvents();
             }

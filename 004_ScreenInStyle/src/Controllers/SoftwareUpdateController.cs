@@ -7,6 +7,7 @@ using System.Threading;
 
 using log4net;
 using ScreenInStyleCommon.SoftwareUpdate;
+using State = ScreenInStyleCommon.SoftwareUpdate.State;
 using ScreenInStyle.Models.SoftwareUpdate;
 using ScreenInStyle.Models.LocalNotification;
 using ScreenInStyle.AppSettings;
@@ -198,7 +199,7 @@ try
 ExecInstaller(state.PackagePath);
 // Quit is only reached when Process.Start did not throw. A failed launch leaves the app running in
 // Failed.
-System.Windows.Application.Current?.Quit(); // インストーラー実行後はアプリを終了する
+Application.Current?.Quit(); // インストーラー実行後はアプリを終了する
 }
 catch (Exception e)
 {

@@ -60,7 +60,7 @@ namespace ScreenInStyle.Models.Slicer {
                 var isResizable = ((styles & WS_THICKFRAME) == WS_THICKFRAME);
                 // A non-elevated process cannot move an elevated window, so that case is allowed
                 // only when this process is itself elevated.
-                var isOnlyTarget = ScreenInStyle.Common.SystemUtils.IsSisElevated() || !Common.SystemUtils.IsWindowElevated(this.Handle);
+                var isOnlyTarget = ScreenInStyle.Common.SystemUtils.IsSisElevated() || !ScreenInStyle.Common.SystemUtils.IsWindowElevated(this.Handle);
 
                 return isResizable && isOnlyTarget;
             }

@@ -7,6 +7,7 @@ using System.Windows.Media;
 using Windows.UI;
 using Windows.UI.Composition;
 using Color = Windows.UI.Color;
+using ContainerVisual = Windows.UI.Composition.ContainerVisual;
 
 namespace ScreenInStyle.Views.MousePointerUtility;
 
@@ -112,8 +113,8 @@ public partial class MPULocatorOverlay : UserControl
         marker_!.StopAnimation("Opacity");
 
         var animation = this.compositor_!.CreateScalarKeyFrameAnimation();
-        _ = animation.InsertKeyFrame(0, 0);
-        _ = animation.InsertKeyFrame(1, 1);
+        animation.InsertKeyFrame(0, 0);
+        animation.InsertKeyFrame(1, 1);
         animation.Duration = TimeSpan.FromMilliseconds(Constants.ShowWaitTime);
         backdrop_.StartAnimation("Opacity", animation);
         marker_!.StartAnimation("Opacity", animation);
@@ -131,8 +132,8 @@ public partial class MPULocatorOverlay : UserControl
         marker_!.StopAnimation("Opacity");
 
         var animation = compositor_!.CreateScalarKeyFrameAnimation();
-        _ = animation.InsertKeyFrame(0.0f, 1.0f);
-        _ = animation.InsertKeyFrame(1.0f, 0.0f);
+        animation.InsertKeyFrame(0.0f, 1.0f);
+        animation.InsertKeyFrame(1.0f, 0.0f);
         animation.Duration = TimeSpan.FromMilliseconds(Constants.HideWaitTime);
         backdrop_.StartAnimation("Opacity", animation);
         marker_!.StartAnimation("Opacity", animation);

@@ -13,7 +13,7 @@ using System.Windows.Interop;
 
 namespace ScreenInStyle.Views.Slicer
 {
-    public partial class OverlayCustomLayoutWindow : Window, IPreviewScreenCutromLayoutEdit
+    public partial class OverlayCustomLayoutWindow : System.Windows.Window, IPreviewScreenCutromLayoutEdit
     {
         /// <summary>
         /// Win32 style index and bit used to strip the system menu from the overlay window.

@@ -22,7 +22,7 @@ namespace ScreenInStyle.Views.Slicer
     /// <summary>
     /// OverlayWindow.xaml の相互作用ロジック
     /// </summary>
-    public partial class OverlayWindow : Window, IPreviewScreen
+    public partial class OverlayWindow : System.Windows.Window, IPreviewScreen
     {
         private readonly OverlayOptions options;
         private bool showQueued = false;
