@@ -20,8 +20,6 @@ namespace ScreenInStyle.Models.Slicer
             preview = previewScreen;
             Screen = screen;
             Layout = layout;
-
-            preview.SetLayout(this);
         }
 
         /// <summary>

@@ -1,3 +1,5 @@
+using ScreenInStyle.Models.Slicer;
+
 namespace ScreenInStyle.Views.Slicer
 {
     /// <summary>
@@ -6,5 +8,15 @@ namespace ScreenInStyle.Views.Slicer
     public interface IPreviewScreen
     {
         bool IsVisible { get; }
+
+        void SetLayout(SlicerScreen layout);
+
+        void HighlightPosition(System.Drawing.Point pt);
+
+        void ShowPreview();
+
+        void HidePreview();
+
+        void ClosePreview();
     }
 }

@@ -1,5 +1,4 @@
 using System.Drawing;
-using ScreenInStyle.Models.Slicer;
 
 namespace ScreenInStyle.Views.Slicer
 {
@@ -9,8 +8,6 @@ namespace ScreenInStyle.Views.Slicer
     public interface IPreviewScreenCutromLayoutEdit
     {
         bool IsVisible { get; }
-
-        void SetLayout(SlicerScreenCustomLayoutEdit layout);
 
         void SetDevideBar(Point point, bool isHorizontal);
 
