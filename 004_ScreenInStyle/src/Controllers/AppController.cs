@@ -291,7 +291,7 @@ namespace ScreenInStyle.Controllers
             // Capabilities and settings are loaded first because later steps read slicerConfig,
             // mpuConfig, slicerLayoutPresets and serverSettingsConfig from them.
             _capabilityController!.deserialize();
-            _settingController!.deserialize(login: true);
+            _settingController!.deserialize(useOverrideFile: true);
             _settingController!.deserializeHelp();
 
             // new settings service
@@ -364,8 +364,7 @@ namespace ScreenInStyle.Controllers
                 _appSettingsService!.Settings.ServerSettings,
                 firmwareUpdateCache,
                 _monitorDetectionSuppressionState,
-                discoveryInterval: null,
-                isUserActionPending: () => _monitorFirmwareUpdateWizardManager.IsWizardActive);
+                isUpdateCheckSuppressed: () => _monitorFirmwareUpdateWizardManager.IsWizardActive);
             _firmwareUpdateController.Start();
 
             // Created after the firmware controller has started, because it subscribes to that

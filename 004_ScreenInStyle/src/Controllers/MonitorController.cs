@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using ScreenInStyle.Libs.Libemc;
+using ScreenInStyle.Libs.Libutil;
 using ScreenInStyle.Models;
 using ScreenInStyle.Properties;
 using ScreenInStyleCommon.MonitorManagement;

@@ -544,7 +544,7 @@ namespace ScreenInStyle.Controllers
                 MousePointerTools = appConfig.disableMenuMousePointerTools.GetValueOrDefault(),
             };
 
-            return Tuple.Create(autoColorModeConfig, powerConfig, multiMonitorSyncConfig, circadianConfig, hotkeyConfig, serverSettingsConfig, otherConfig, Tuple.Create(myColorSettingConfig, slicerConfig, mpuConfig, disabledMenusConfig));
+            return new Tuple<AutoColorModeConfig, PowerConfig, MultiMonitorSyncConfig, CircadianConfig, HotkeyConfig, ServerSettingsConfig, OtherConfig, Tuple<MyColorSettingConfig, SlicerConfig, MPUConfig, DisabledMenusConfig>>(autoColorModeConfig, powerConfig, multiMonitorSyncConfig, circadianConfig, hotkeyConfig, serverSettingsConfig, otherConfig, Tuple.Create(myColorSettingConfig, slicerConfig, mpuConfig, disabledMenusConfig));
         }
 
         /// <summary>

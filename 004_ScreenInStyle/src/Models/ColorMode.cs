@@ -9,24 +9,26 @@ namespace ScreenInStyle.Models
     public class ColorMode
     {
         /// <summary>
-        /// The program's colour-mode ids (keys of the capability data's all_color_modes).
+        /// The program's colour-mode ids (keys of the capability data's all_color_modes). They are
+        /// the library's fine-contrast numbers, the ones MonitorController.getColorMode reads.
         /// </summary>
         public enum ModeId : uint
         {
-            Custom1 = 1,
-            Custom2 = 2,
-            EcoView = 3,
+            Movie = 2,
             FineContrastSrgb = 4,
-            PaperMode = 5,
-            Movie = 6,
-            DicomSim = 7,
-            Rec709 = 8,
-            Dci = 9,
-            DisplayP3 = 10,
+            DicomSim = 8,
+            Rec709 = 18,
+            Dci = 21,
+            Custom1 = 22,
+            Custom2 = 23,
+            PaperMode = 34,
+            EcoView = 36,
+            DisplayP3 = 52,
         }
 
         /// <summary>
-        /// Colour modes with a fixed role: Circadian adjusts the monitor in Custom2 (User2).
+        /// Colour modes with a fixed role, as MonitorController.getColorMode reads them: Circadian
+        /// adjusts the monitor in User2.
         /// </summary>
         public enum ColorModeId : uint
         {

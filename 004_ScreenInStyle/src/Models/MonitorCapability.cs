@@ -31,20 +31,21 @@ namespace ScreenInStyle.Models
         }
 
         /// <summary>
-        /// Colour-mode ids, the same numbers as ColorMode.ModeId.
+        /// A monitor's colour mode as MonitorController.getColorMode reads it (the library's
+        /// fine-contrast numbers).
         /// </summary>
         public enum ColorModeType : uint
         {
-            Custom01 = (uint)ColorMode.ModeId.Custom1,
-            Custom02 = (uint)ColorMode.ModeId.Custom2,
-            Paper = (uint)ColorMode.ModeId.PaperMode,
-            DICOM = (uint)ColorMode.ModeId.DicomSim,
-            Standard = 11,
-            Text = 12,
-            Theatre = 13,
-            Game = 14,
-            Photo = 15,
-            Cinema = 16,
+            Text = 0,
+            Photo = 1,
+            Theatre = 2,
+            Standard = 3,
+            DICOM = 8,
+            Game = 17,
+            Custom01 = 22,
+            Custom02 = 23,
+            Cinema = 33,
+            Paper = 34,
         }
 
         /// <summary>

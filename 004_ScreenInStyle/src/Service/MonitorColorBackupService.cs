@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using ScreenInStyle.Controllers;
 using ScreenInStyle.ViewModels.Shim;
-using ScreenInStyle.ViewModels.Shim.Emc;
+using static ScreenInStyle.ViewModels.Shim.Emc;
 
 namespace ScreenInStyle.Service
 {

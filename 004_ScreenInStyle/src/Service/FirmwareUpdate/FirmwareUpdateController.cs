@@ -5,7 +5,6 @@ using ScreenInStyle.ViewModels.Shim;
 using ScreenInStyleCommon.AppSettings;
 using ScreenInStyleCommon.FirmwareUpdate;
 using ScreenInStyleCommon.FirmwareUpdate.State;
-using ScreenInStyleCommon.Languages;
 using ScreenInStyleCommon.MonitorManagement;
 using ScreenInStyleCommon.Types;
 using log4net;

@@ -29,7 +29,7 @@ namespace ScreenInStyle.UI.Contents
         private readonly INavigationService navigation_;
         private readonly ServerSettingsController controller_;
         private readonly IFirmwareUpdateService firmware_update_service_;
-        private static readonly ILog logger_ = LogManager.GetCurrentClassLogger();
+        private static readonly ILog logger_ = ScreenInStyle.LogManager.GetCurrentClassLogger();
 
         [ObservableProperty] public bool connectionFileError;
         [ObservableProperty] public bool connectionSuccess;

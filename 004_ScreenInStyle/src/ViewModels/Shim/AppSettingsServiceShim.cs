@@ -1,4 +1,3 @@
-using ScreenInStyle.AppSettings;
 using ScreenInStyle.Circadian.Setting;
 using ScreenInStyle.MousePointerUtility.Setting;
 using ScreenInStyle.MultiMonitorSync.Setting;
@@ -64,19 +63,16 @@ namespace ScreenInStyle.AppSettings
             SettingChanged?.Invoke(this, EventArgs.Empty);
         }
     }
-}
 
-namespace ScreenInStyle.ViewModels.Shim
-{
     /// <summary>
     /// Every shim shares one AppSettings, so a change notified through one reaches the listeners
     /// of all.
     /// </summary>
     public class AppSettingsServiceShim : IAppSettingsService
     {
-        private static readonly AppSettings.AppSettings settings = new AppSettings.AppSettings();
+        private static readonly AppSettings settings = new AppSettings();
 
-        public AppSettings.AppSettings Settings => settings;
+        public AppSettings Settings => settings;
 
         /// <summary>
         /// Writes SettingController's live configs to config.json.

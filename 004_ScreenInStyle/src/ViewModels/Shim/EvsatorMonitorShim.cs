@@ -112,14 +112,14 @@ public class EvsatorMonitorShim : IEvsatorMonitor
         {
             return ExecWithLock(() =>
             {
-                // Only Condition.Enable turns the mode on; any other value is sent as off.
-                return App.appController.monitorController.setAutoEcoView(Serial, Product, value == Condition.Enable);
+                // Only Condition.On turns the mode on; any other value is sent as off.
+                return App.appController.monitorController.setAutoEcoView(Serial, Product, value == Condition.On);
             });
         });
         get => ExecWithLock(() =>
         {
             bool value = App.appController.monitorController.getAutoEcoView(Serial, Product);
-            return value ? Condition.Enable : Condition.Disable;
+            return value ? Condition.On : Condition.Off;
         });
     }
 
@@ -133,7 +133,7 @@ public class EvsatorMonitorShim : IEvsatorMonitor
                                                 bool value = false;
                                                 if (NativeMethods.EmFAILED(Libemc.EmCtrlGetPower(Serial, Product, ref value)))
                                                     throw new EmcException("GetPower", NativeMethods.EmError.EM_FAILED);
-                                                return value ? Condition.Enable : Condition.Disable;
+                                                return value ? Condition.On : Condition.Off;
                                             });
 
     public void ShowSpecialInformation()

@@ -24,7 +24,7 @@ public partial class MPULocatorOverlay : UserControl
     private CompositionHost? compositionHost_;
 
     private Compositor? compositor_;
-    private ContainerVisual? containerVisual_;
+    private Windows.UI.Composition.ContainerVisual? containerVisual_;
 
     private DpiScale currentDpi_;
 

@@ -1,4 +1,5 @@
 using ScreenInStyle.Controllers;
+using ScreenInStyle.Common.Layout;
 using ScreenInStyle.Models;
 using ScreenInStyle.Models.Common;
 using System;

@@ -19,7 +19,7 @@ public partial class MonitorFirmwareUpdateProgressPage : Page
         InitializeComponent();
         // Captured here because the view model needs the UI thread's context; building the page
         // off the UI thread, where none is installed, throws instead.
-        var syncContext = SynchronizationContext.Current ?? throw new InvalidOperationException("SynchronizationContext is not available.");
+        var syncContext = System.Threading.SynchronizationContext.Current ?? throw new InvalidOperationException("SynchronizationContext is not available.");
         DataContext = new MonitorFirmwareUpdateProgressPageViewModel(
             navigation,
             firmwareUpdateService,
