@@ -15,13 +15,17 @@ namespace ScreenInStyle.Models.Settings {
         /// With no argument, every switch is reset to off.
         /// </summary>
         public void init(MPUConfig config = null) {
-            if (config == null) {
+            // A reset (no argument) is followed by the values read, so only the latter are announced.
+            bool isReset = config == null;
+            if (isReset) {
                 config = new MPUConfig();
             }
             this.WarpEnabled = config.WarpEnabled;
             this.SmoothEnabled = config.SmoothEnabled;
             this.PositionIndicatorEnabled = config.PositionIndicatorEnabled;
-            this.NotifyChange();
+            if (!isReset) {
+                this.NotifyChange();
+            }
         }
 
         public void NotifyChange() {

@@ -19,14 +19,18 @@ namespace ScreenInStyle.Models.Settings {
         /// With no argument, Slicer is off and both lists are empty.
         /// </summary>
         public void init(SlicerConfig config = null) {
-            if (config == null) {
+            // A reset (no argument) is followed by the values read, so only the latter are announced.
+            bool isReset = config == null;
+            if (isReset) {
                 config = new SlicerConfig();
             }
             this.IsEnabled = config.IsEnabled;
             this.IsRightClickControlEnabled = config.IsRightClickControlEnabled;
             this.Items = new List<SlicerConfigItem>(config.Items);
             this.CustomLayout = new List<ILayout>(config.CustomLayout);
-            this.NotifyChange();
+            if (!isReset) {
+                this.NotifyChange();
+            }
         }
 
         public void NotifyChange() {
