@@ -114,12 +114,22 @@ namespace ScreenInStyle.Controllers
 
         /// <summary>
         /// Shows the page of windowType and hides the others; the pages load and save their
-        /// settings as they are shown and hidden. isBack: the user returns to the home page, which
-        /// then skips its entry animation.
+        /// settings as they are shown and hidden. isBack: a settings page was closed (OK or
+        /// cancel); then, as on any return home, the hotkey being edited is dropped.
         /// </summary>
         public void switchPage(WindowType windowType, bool isBack)
         {
             App.appController.logController.logger.Debug("switchPage: " + windowType.ToString());
+            if (isBack || windowType == WindowType.Home)
+            {
+                temporaryAction = null;
+                temporaryLayoutItem = null;
+            }
+            // The home page slides in, except when coming back from the version page.
+            if (windowType == WindowType.Home && _windowType == WindowType.Version)
+            {
+                _mainWindow.homePage.DisableAnimationOnce();
+            }
             _windowType = windowType;
 
             var pages = new Dictionary<WindowType, UIElement>
@@ -141,11 +151,6 @@ namespace ScreenInStyle.Controllers
                 { WindowType.VolumeAndEco, _mainWindow.volumeAndEcoPage },
                 { WindowType.MousePointerUtility, _mainWindow.mousePointerUtilityPage },
             };
-
-            if (isBack && windowType == WindowType.Home)
-            {
-                _mainWindow.homePage.DisableAnimationOnce();
-            }
 
             // The page left is hidden first, so it finishes before the next one starts.
             foreach (var page in pages)
