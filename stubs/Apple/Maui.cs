@@ -51,8 +51,11 @@ namespace Microsoft.Maui
 
         public virtual void OnActivated(UIApplication application)
         {
-            foreach (var window in Application.Windows)
-                window.Activated();
+            foreach (var window in Application.Windows.ToList())
+            {
+                if (window is not Microsoft.Maui.Controls.Window { IsActivated: true })
+                    window.Activated();
+            }
         }
 
         public virtual void WillTerminate(UIApplication application)
