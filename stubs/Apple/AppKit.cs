@@ -65,7 +65,7 @@ public class NSCursor : NSObject
     /// <summary>
     /// The cursor last set; the arrow until then.
     /// </summary>
-    public static NSCursor CurrentCursor { get; private set; } = ArrowCursor;
+    internal static NSCursor CurrentCursor { get; private set; } = ArrowCursor;
 
     internal string Name { get; }
 

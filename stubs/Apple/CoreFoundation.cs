@@ -68,7 +68,7 @@ public class CFRunLoopSource : NSObject
 
 public class CFMachPort : NSObject
 {
-    public bool IsValid { get; private set; } = true;
+    internal bool IsValid { get; private set; } = true;
 
     internal bool Enabled { get; set; }
 

@@ -16,8 +16,6 @@ public struct CGPoint
     public nfloat X { get; set; }
 
     public nfloat Y { get; set; }
-
-    public override string ToString() => $"{{X={X}, Y={Y}}}";
 }
 
 public struct CGRect
@@ -50,23 +48,10 @@ public struct CGRect
             Y = value.Y;
         }
     }
-
-    public override string ToString() => $"{{X={X}, Y={Y}, Width={Width}, Height={Height}}}";
 }
 
 public enum CGEventType : uint
 {
-    Null = 0,
-    LeftMouseDown = 1,
-    LeftMouseUp = 2,
-    RightMouseDown = 3,
-    RightMouseUp = 4,
-    MouseMoved = 5,
-    LeftMouseDragged = 6,
-    RightMouseDragged = 7,
-    KeyDown = 10,
-    KeyUp = 11,
-    FlagsChanged = 12,
     TapDisabledByTimeout = 0xFFFFFFFE,
     TapDisabledByUserInput = 0xFFFFFFFF,
 }
@@ -78,21 +63,17 @@ public enum CGEventMask : ulong
 
 public enum CGEventTapLocation : uint
 {
-    HID = 0,
     Session = 1,
-    AnnotatedSession = 2,
 }
 
 public enum CGEventTapPlacement : uint
 {
     HeadInsert = 0,
-    TailAppend = 1,
 }
 
 public enum CGEventTapOptions : uint
 {
     Default = 0,
-    ListenOnly = 1,
 }
 
 public static class CGEvent

@@ -143,8 +143,6 @@ public class NSArray : NSObject, IEnumerable<NSObject>
         items_ = items.ToArray();
     }
 
-    public nuint Count => (nuint)items_.Length;
-
     public IEnumerator<NSObject> GetEnumerator() => ((IEnumerable<NSObject>)items_).GetEnumerator();
 
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -160,8 +158,6 @@ public class NSUrl : NSObject
     }
 
     public string? Path => uri_.IsFile ? uri_.LocalPath : uri_.AbsolutePath;
-
-    public override string ToString() => uri_.ToString();
 }
 
 public class NSNotification : NSObject
@@ -188,8 +184,6 @@ public class NSError : NSObject
     public string Domain { get; }
 
     public nint Code { get; }
-
-    public override string ToString() => $"{Domain} ({Code})";
 }
 
 public class NSData : NSObject
@@ -202,8 +196,6 @@ public class NSData : NSObject
     }
 
     public static NSData FromArray(byte[] buffer) => new NSData((byte[])buffer.Clone());
-
-    public nuint Length => (nuint)bytes_.Length;
 
     public byte[] ToArray() => (byte[])bytes_.Clone();
 }

@@ -46,12 +46,9 @@ public class Class
         Handle = GetHandle(name);
         if (Handle == 0)
             throw new ArgumentException($"Unknown class {name}", nameof(name));
-        Name = name;
     }
 
     public nint Handle { get; }
-
-    public string Name { get; } = "";
 
     /// <summary>
     /// Zero when no loaded type is registered under the name, as objc_getClass answers nil.
@@ -65,21 +62,36 @@ public class Class
         return handles_.GetOrAdd(name, _ => Runtime.NewHandle());
     }
 
+    private static readonly object lock_ = new();
+    private static Dictionary<string, Type> registered_ = new();
+    private static int assembly_count_ = -1;
+
+    /// <summary>
+    /// The registered types are read again only when assemblies have been loaded since.
+    /// </summary>
     private static Type? FindType(string name)
     {
-        foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+        lock (lock_)
         {
-            Type[] types;
-            try { types = assembly.GetTypes(); }
-            catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray()!; }
-            foreach (var type in types)
+            var assemblies = AppDomain.CurrentDomain.GetAssemblies();
+            if (assemblies.Length != assembly_count_)
             {
-                var register = type.GetCustomAttribute<RegisterAttribute>(false);
-                if (register != null && (register.Name ?? type.Name) == name)
-                    return type;
+                registered_ = new Dictionary<string, Type>();
+                foreach (var assembly in assemblies)
+                {
+                    Type[] types;
+                    try { types = assembly.GetTypes(); }
+                    catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray()!; }
+                    foreach (var type in types)
+                    {
+                        if (type.GetCustomAttribute<RegisterAttribute>(false) is { } register)
+                            registered_[register.Name ?? type.Name] = type;
+                    }
+                }
+                assembly_count_ = assemblies.Length;
             }
+            return registered_.GetValueOrDefault(name);
         }
-        return null;
     }
 }
 

@@ -29,9 +29,9 @@ public class UIApplication : UIResponder
 {
     private int terminating_;
 
-    public static UIApplication? SharedApplication { get; private set; }
+    internal static UIApplication? SharedApplication { get; private set; }
 
-    public IUIApplicationDelegate? Delegate { get; set; }
+    internal IUIApplicationDelegate? Delegate { get; set; }
 
     /// <summary>
     /// The main menu that the delegate's BuildMenu made.
@@ -247,7 +247,7 @@ public class UIMenuElement : NSObject
         Title = title;
     }
 
-    public string Title { get; }
+    internal string Title { get; }
 }
 
 public class UIMenu : UIMenuElement
@@ -258,9 +258,9 @@ public class UIMenu : UIMenuElement
         Children = children;
     }
 
-    public string Identifier { get; }
+    internal string Identifier { get; }
 
-    public UIMenuElement[] Children { get; }
+    internal UIMenuElement[] Children { get; }
 
     public UIMenu GetMenuByReplacingChildren(UIMenuElement[] newChildren) => new UIMenu(Title, Identifier, newChildren);
 }
@@ -278,9 +278,9 @@ public class UIAction : UIMenuElement
         handler_ = handler;
     }
 
-    public UIImage? Image { get; }
+    internal UIImage? Image { get; }
 
-    public string? Identifier { get; }
+    internal string? Identifier { get; }
 
     public static UIAction Create(string title, UIImage? image, string? identifier, UIActionHandler handler)
         => new UIAction(title, image, identifier, handler);

@@ -10,7 +10,6 @@ public enum UNAuthorizationOptions : ulong
     Badge = 1 << 0,
     Sound = 1 << 1,
     Alert = 1 << 2,
-    CarPlay = 1 << 3,
 }
 
 [Flags]
@@ -52,24 +51,22 @@ public class UNNotificationTrigger : NSObject
 
 public class UNNotificationRequest : NSObject
 {
-    private UNNotificationRequest(string identifier, UNNotificationContent content, UNNotificationTrigger? trigger)
+    private UNNotificationRequest(string identifier, UNNotificationContent content)
     {
         Identifier = identifier;
         Content = content;
-        Trigger = trigger;
     }
 
     public string Identifier { get; }
 
     public UNNotificationContent Content { get; }
 
-    public UNNotificationTrigger? Trigger { get; }
-
     /// <summary>
     /// The request keeps a copy of the content, so later changes to a mutable content don't reach it.
+    /// This host delivers every request at once, as a null trigger asks.
     /// </summary>
     public static UNNotificationRequest FromIdentifier(string identifier, UNNotificationContent content, UNNotificationTrigger? trigger)
-        => new UNNotificationRequest(identifier, new UNMutableNotificationContent { Title = content.Title, Body = content.Body }, trigger);
+        => new UNNotificationRequest(identifier, new UNMutableNotificationContent { Title = content.Title, Body = content.Body });
 }
 
 public class UNNotification : NSObject
