@@ -1,6 +1,6 @@
 using System.Drawing;
 using Newtonsoft.Json;
-using ScreenInStyle.Models.Common;
+using ILayout = ScreenInStyle.Models.Common.ILayout;
 using ScreenInStyle.Models.PbyPPinP;
 
 namespace ScreenInStyle.Tests.Windows;

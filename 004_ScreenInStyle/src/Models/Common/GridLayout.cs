@@ -40,7 +40,7 @@ namespace ScreenInStyle.Models.Common
             CellMap = cellMap;
         }
 
-        public override Regions GetRegions(Rectangle rootRegion) => Grid.GetRegions(
+        public override Regions GetRegions(Rectangle rootRegion) => ScreenInStyle.Common.Layout.Grid.GetRegions(
             rootRegion, Rows, Columns, CellMap
         );
 

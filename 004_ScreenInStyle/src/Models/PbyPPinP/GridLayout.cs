@@ -48,7 +48,7 @@ namespace ScreenInStyle.Models.PbyPPinP
 
         public override Regions GetRegions(Rectangle rootRegion)
         {
-            return Grid.GetRegions(rootRegion, Rows, Columns, CellMap);
+            return ScreenInStyle.Common.Layout.Grid.GetRegions(rootRegion, Rows, Columns, CellMap);
         }
 
         /// <summary>
