@@ -25,7 +25,7 @@ namespace ScreenInStyle.Controllers
         private Dictionary<uint, string> _minColorTemperatureCandidates;
         private string _culture;
         private string _sisInformationUrl;
-        private List<Hotkey> _hotkeyCandidates;
+        private List<Models.Hotkey> _hotkeyCandidates;
         private List<Models.Common.ILayout> _slicerLayoutPresets;
         private List<Models.PbyPPinP.PbyPPinPLayout> _pbyppinpLayoutPresets;
 
@@ -96,7 +96,7 @@ namespace ScreenInStyle.Controllers
         {
             get { return _sisInformationUrl; }
         }
-        public List<Hotkey> hotkeyCandidates
+        public List<Models.Hotkey> hotkeyCandidates
         {
             get { return _hotkeyCandidates; }
             set { _hotkeyCandidates = value; }
@@ -339,7 +339,7 @@ namespace ScreenInStyle.Controllers
                                             // init never creates them, so they stay null until a
                                             // matching row is read, and they can be null after it
                                             // too.
-                                            _hotkeyCandidates = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Hotkey>>(value);
+                                            _hotkeyCandidates = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Models.Hotkey>>(value);
                                             break;
                                         case "layout_candidates":
                                             _slicerLayoutPresets = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Models.Common.ILayout>>(value);
