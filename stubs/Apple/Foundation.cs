@@ -147,8 +147,6 @@ public class NSArray : NSObject, IEnumerable<NSObject>
         items_ = items.ToArray();
     }
 
-    public nuint Count => (nuint)items_.Length;
-
     public IEnumerator<NSObject> GetEnumerator() => ((IEnumerable<NSObject>)items_).GetEnumerator();
 
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -164,8 +162,6 @@ public class NSUrl : NSObject
     }
 
     public string? Path => uri_.IsFile ? uri_.LocalPath : uri_.AbsolutePath;
-
-    public override string ToString() => uri_.ToString();
 }
 
 public class NSNotification : NSObject
@@ -192,8 +188,6 @@ public class NSError : NSObject
     public string Domain { get; }
 
     public nint Code { get; }
-
-    public override string ToString() => $"{Domain} ({Code})";
 }
 
 public class NSData : NSObject
@@ -206,8 +200,6 @@ public class NSData : NSObject
     }
 
     public static NSData FromArray(byte[] buffer) => new NSData((byte[])buffer.Clone());
-
-    public nuint Length => (nuint)bytes_.Length;
 
     public byte[] ToArray() => (byte[])bytes_.Clone();
 }

@@ -7,6 +7,7 @@ using System.Threading;
 
 using log4net;
 using ScreenInStyleCommon.SoftwareUpdate;
+using State = ScreenInStyleCommon.SoftwareUpdate.State;
 using ScreenInStyle.Models.SoftwareUpdate;
 using ScreenInStyle.Models.LocalNotification;
 using ScreenInStyle.AppSettings;
