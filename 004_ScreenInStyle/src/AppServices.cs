@@ -180,9 +180,7 @@ static class AppServices
         // SoftwareUpdateService share one manager.
         services.AddSingleton<ISoftwareUpdateWizardManager, SoftwareUpdateWizardManager>();
         services.AddTransient<UpdateDetailsPage>();
-        services.AddTransient<UpdateDetailsPageViewModel>();
         services.AddTransient<DownloadingPage>();
-        services.AddTransient<DownloadingPageViewModel>();
         services.AddTransient<WaitInstallPage>();
         services.AddTransient<WaitInstallPageViewModel>();
         // オーバーレイ表示

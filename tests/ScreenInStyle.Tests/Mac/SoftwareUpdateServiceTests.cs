@@ -11,6 +11,8 @@ using ScreenInStyleCommon.SoftwareUpdate.State;
 
 namespace ScreenInStyle.Tests.Mac;
 
+// Shares the update feed's port with MacStart's test.
+[Collection("emc64")]
 public class SoftwareUpdateServiceTests : IDisposable
 {
     readonly string dir_ = Directory.CreateTempSubdirectory("mac-update").FullName;
@@ -28,7 +30,7 @@ public class SoftwareUpdateServiceTests : IDisposable
     /// <summary>
     /// Serves the update feed once at the sis_information_url of Capabilities/app.json.
     /// </summary>
-    static async Task ServeFeed(HttpListener listener, string mac_version)
+    internal static async Task ServeFeed(HttpListener listener, string mac_version)
     {
         var context = await listener.GetContextAsync();
         var feed = "{ \"update_info\": [ "
