@@ -212,12 +212,28 @@ internal static unsafe class Messaging
         {
             if (name != "/usr/lib/libobjc.dylib")
                 return 0;
-            var library = System.Runtime.InteropServices.NativeLibrary.Load(Path.Combine(AppContext.BaseDirectory, "libobjc.so"));
+            var library = Library = System.Runtime.InteropServices.NativeLibrary.Load(Path.Combine(AppContext.BaseDirectory, "libobjc.so"));
             var set_dispatch = (delegate* unmanaged<delegate* unmanaged<Frame*, void>, void>)
                 System.Runtime.InteropServices.NativeLibrary.GetExport(library, "objc_stub_set_dispatch");
             set_dispatch(&Dispatch);
             return library;
         };
+    }
+
+    /// <summary>
+    /// The stand-in library once the program has loaded it, else 0.
+    /// </summary>
+    internal static nint Library { get; private set; }
+
+    /// <summary>
+    /// The implementation that the program put on the class for the selector with class_replaceMethod, or 0.
+    /// </summary>
+    internal static nint GetMethod(nint cls, nint sel)
+    {
+        if (Library == 0)
+            return 0;
+        var get_method = (delegate* unmanaged<nint, nint, nint>)System.Runtime.InteropServices.NativeLibrary.GetExport(Library, "objc_stub_get_method");
+        return get_method(cls, sel);
     }
 
     [System.Runtime.InteropServices.UnmanagedCallersOnly]

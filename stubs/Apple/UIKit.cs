@@ -1,4 +1,4 @@
-// Stands in for UIKit of the Apple bindings: UIApplication.Main as the host (creates the app delegate, drives launch, runs the main loop until termination; prints the menu-bar icon menus and the main menu, and clicks the item whose title is typed on stdin, or "Close <page>" for the close button of the window showing that page), menus, windows, text fields, pickers, colours, images.
+// Stands in for UIKit of the Apple bindings: UIApplication.Main as the host (creates the app delegate, drives launch, runs the main loop until termination; prints the menu-bar icon menus and the main menu, and clicks the item whose title is typed on stdin, or "Close <page>" for the close button of the window showing that page, or "Dock" for the Dock icon), menus, windows, text fields, pickers, colours, images.
 using System.Runtime.InteropServices;
 using CoreFoundation;
 using Foundation;
@@ -114,7 +114,7 @@ public class UIApplication : UIResponder
         }
         if (MainMenu != null)
             Console.Error.WriteLine($"UIApplication: main menu: {string.Join(" | ", MainMenu.Children.OfType<UIMenu>().Select(m => $"{m.Title} [{string.Join(", ", m.Children.Select(c => c.Title))}]"))}");
-        Console.Error.WriteLine("UIApplication: type a menu item's title and Enter to click it; \"Close AppShell\" clicks the close button of the window showing that page.");
+        Console.Error.WriteLine("UIApplication: type a menu item's title and Enter to click it; \"Close AppShell\" clicks the close button of the window showing that page, \"Dock\" the Dock icon.");
     }
 
     internal void ClickMenuItem(string title)
@@ -152,7 +152,28 @@ public class UIApplication : UIResponder
                 return;
             }
         }
+        if (string.Equals(title, "Dock", StringComparison.OrdinalIgnoreCase))
+        {
+            ClickDockIcon();
+            return;
+        }
         Console.Error.WriteLine($"UIApplication: no menu item \"{title}\".");
+    }
+
+    /// <summary>
+    /// A click on the Dock icon: the application's delegate gets applicationShouldHandleReopen:hasVisibleWindows:
+    /// (the method the program put on its class, if any).
+    /// </summary>
+    private unsafe void ClickDockIcon()
+    {
+        Console.Error.WriteLine("UIApplication: clicked the Dock icon.");
+        var cls = ObjCRuntime.Class.GetHandle("UINSApplicationDelegate");
+        var sel = ObjCRuntime.Selector.GetHandle("applicationShouldHandleReopen:hasVisibleWindows:");
+        var method = ObjCRuntime.Messaging.GetMethod(cls, sel);
+        if (method == 0)
+            return;
+        var has_visible_windows = (Delegate as Microsoft.Maui.IPlatformApplication)?.Application?.Windows.Count > 0 ? 1 : 0;
+        ((delegate* unmanaged[Cdecl]<nint, nint, nint, int, int>)method)(cls, sel, 0, has_visible_windows);
     }
 
     private static UIAction? FindAction(UIMenu menu, string title)
@@ -578,4 +599,12 @@ public class UIPickerView : UIView
     }
 
     internal nint SelectedRowInComponent(nint component) => selected_rows_.TryGetValue(component, out var row) ? row : -1;
+}
+
+/// <summary>
+/// The application delegate class of UIKit on a Mac; AppKit sends it the Dock icon's reopen message.
+/// </summary>
+[Register("UINSApplicationDelegate")]
+internal sealed class UINSApplicationDelegate : NSObject
+{
 }

@@ -1,7 +1,8 @@
 /* Stands in for the Objective-C runtime library (/usr/lib/libobjc.dylib) on x86-64 Linux: objc_msgSend hands every
    message, with the argument registers as the caller left them, to the managed runtime of stubs/Apple
    (ObjCRuntime.Messaging), which runs the method the receiver's class exports for the selector. A message to nil or to an
-   object the managed runtime does not know answers 0, as a message to nil does. */
+   object the managed runtime does not know answers 0, as a message to nil does. class_replaceMethod records a method the
+   program puts on a class. (Methods run without the runtime's lock: the program calls these from its main thread.) */
 #include <stdint.h>
 
 typedef struct
@@ -14,6 +15,44 @@ typedef struct
 } objc_frame;
 
 static void (*dispatch_)(objc_frame *);
+
+/* Methods that the program put on classes with class_replaceMethod (the Dock's reopen handler on the app delegate's class). */
+typedef struct
+{
+    intptr_t cls;
+    intptr_t sel;
+    intptr_t imp;
+} objc_method;
+
+static objc_method methods_[64];
+static int method_count_;
+
+__attribute__((visibility("default"))) intptr_t class_replaceMethod(intptr_t cls, intptr_t sel, intptr_t imp, const char *types)
+{
+    for (int i = 0; i < method_count_; i++)
+    {
+        if (methods_[i].cls == cls && methods_[i].sel == sel)
+        {
+            intptr_t previous = methods_[i].imp;
+            methods_[i].imp = imp;
+            return previous;
+        }
+    }
+    if (method_count_ < 64)
+        methods_[method_count_++] = (objc_method){cls, sel, imp};
+    return 0;
+}
+
+/* The implementation a class has for a selector, or 0 (the host calls it when the user clicks the Dock icon). */
+__attribute__((visibility("default"))) intptr_t objc_stub_get_method(intptr_t cls, intptr_t sel)
+{
+    for (int i = 0; i < method_count_; i++)
+    {
+        if (methods_[i].cls == cls && methods_[i].sel == sel)
+            return methods_[i].imp;
+    }
+    return 0;
+}
 
 __attribute__((visibility("default"))) void objc_stub_set_dispatch(void (*dispatch)(objc_frame *))
 {
