@@ -73,14 +73,10 @@ public class NSObject : IDisposable
     {
         var method = FindExport(sel.Name)
             ?? throw new InvalidOperationException($"-[{GetType().Name} {sel.Name}]: unrecognized selector sent to instance 0x{Handle:x}");
-        return method.Invoke(method.IsStatic ? null : this, args.Take(method.GetParameters().Length).ToArray()) as NSObject;
+        return method.Invoke(this, args.Take(method.GetParameters().Length).ToArray()) as NSObject;
     }
 
-    /// <summary>
-    /// The method that answers the selector: an instance method exported by the object's class (a class object answers
-    /// with its class's static exports).
-    /// </summary>
-    internal virtual MethodInfo? FindExport(string selector)
+    private MethodInfo? FindExport(string selector)
     {
         for (var type = GetType(); type != null; type = type.BaseType)
         {

@@ -52,10 +52,7 @@ namespace Microsoft.Maui
         public virtual void OnActivated(UIApplication application)
         {
             foreach (var window in Application.Windows)
-            {
-                if (window is Microsoft.Maui.Controls.Window { IsActivated: false })
-                    window.Activated();
-            }
+                window.Activated();
         }
 
         public virtual void WillTerminate(UIApplication application)
@@ -81,7 +78,7 @@ namespace Microsoft.Maui
             new(ElementCommandMapper)
             {
                 [nameof(IApplication.OpenWindow)] = (handler, _, args) => handler.CreateWindow((args as OpenWindowRequest)?.State),
-                [nameof(IApplication.CloseWindow)] = (handler, _, args) => CloseWindow(handler.VirtualView, args as IWindow),
+                [nameof(IApplication.CloseWindow)] = (_, _, args) => (args as IWindow)?.Destroying(),
                 ["Terminate"] = (handler, _, _) => handler.PlatformView.Terminate(),
             };
 
@@ -92,27 +89,12 @@ namespace Microsoft.Maui
         protected override UIApplication CreatePlatformElement() => UIApplication.SharedApplication!;
 
         /// <summary>
-        /// A window that is not open (any more) is left alone.
-        /// </summary>
-        internal static void CloseWindow(IApplication application, IWindow? window)
-        {
-            if (window == null || !application.Windows.Contains(window))
-                return;
-            Console.Error.WriteLine($"UIApplication: window closed: {Describe(window)}");
-            window.Destroying();
-        }
-
-        private static string Describe(IWindow window)
-            => window is Microsoft.Maui.Controls.Window { Page: { } page } ? $"{window.GetType().Name} ({page.GetType().Name})" : window.GetType().Name;
-
-        /// <summary>
         /// Makes the window the application asks for (the requested one, or its first) as a new
         /// scene does on a Mac.
         /// </summary>
         internal void CreateWindow(IPersistedState? state)
         {
             var window = VirtualView.CreateWindow(new ActivationState(MauiContext!, state ?? new PersistedState()));
-            Console.Error.WriteLine($"UIApplication: window opened: {Describe(window)}");
             window.Created();
             if (state != null)
                 window.Activated();

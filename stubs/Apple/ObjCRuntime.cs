@@ -1,7 +1,6 @@
-// Stands in for ObjCRuntime of the Apple bindings: a managed object, class and selector registry in place of the Objective-C runtime; classes are objects (static exports, alloc); Messaging answers the program's objc_msgSend P/Invokes through the native stand-in objc/objc.c.
+// Stands in for ObjCRuntime of the Apple bindings: a managed object, class and selector registry in place of the Objective-C runtime.
 using System.Collections.Concurrent;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using Foundation;
 
 namespace ObjCRuntime;
@@ -61,9 +60,9 @@ public class Class
     {
         if (handles_.TryGetValue(name, out var handle))
             return handle;
-        if (FindType(name) is not { } type)
+        if (FindType(name) == null)
             return 0;
-        return handles_.GetOrAdd(name, _ => ClassObject.For(type).Handle);
+        return handles_.GetOrAdd(name, _ => Runtime.NewHandle());
     }
 
     private static Type? FindType(string name)
@@ -101,63 +100,7 @@ public class Selector
 
     public string Name { get; }
 
-    private static readonly ConcurrentDictionary<nint, string> names_ = new();
-
-    public static nint GetHandle(string name) => handles_.GetOrAdd(name, _ =>
-    {
-        var handle = Runtime.NewHandle();
-        names_[handle] = name;
-        return handle;
-    });
-
-    /// <summary>
-    /// The name of a selector handle, or null for a handle that is no selector.
-    /// </summary>
-    internal static string? NameOf(nint handle) => names_.TryGetValue(handle, out var name) ? name : null;
-}
-
-/// <summary>
-/// A class as an object: it answers its class's static exports and "alloc", which makes an instance.
-/// </summary>
-internal sealed class ClassObject : NSObject
-{
-    private static readonly ConcurrentDictionary<Type, ClassObject> classes_ = new();
-
-    private readonly Type type_;
-
-    private ClassObject(Type type)
-    {
-        type_ = type;
-    }
-
-    public static ClassObject For(Type type) => classes_.GetOrAdd(type, t => new ClassObject(t));
-
-    internal override MethodInfo? FindExport(string selector)
-    {
-        for (var type = type_; type != null; type = type.BaseType)
-        {
-            foreach (var method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                if (method.GetCustomAttribute<ExportAttribute>()?.Selector == selector)
-                    return method;
-            }
-        }
-        return base.FindExport(selector);
-    }
-
-    private static readonly List<NSObject> allocated_ = new();
-
-    /// <summary>
-    /// The new instance is owned by its caller, which never releases it here: it stays alive.
-    /// </summary>
-    [Export("alloc")]
-    private NSObject Alloc()
-    {
-        var obj = (NSObject)Activator.CreateInstance(type_, nonPublic: true)!;
-        lock (allocated_)
-            allocated_.Add(obj);
-        return obj;
-    }
+    public static nint GetHandle(string name) => handles_.GetOrAdd(name, _ => Runtime.NewHandle());
 }
 
 /// <summary>
@@ -183,102 +126,4 @@ public sealed class MonoPInvokeCallbackAttribute : Attribute
     }
 
     public Type DelegateType { get; }
-}
-
-/// <summary>
-/// objc_msgSend of the native stand-in (stubs/Apple/objc/objc.c, built as libobjc.so next to the program) for the
-/// program's own P/Invokes into /usr/lib/libobjc.dylib: each message arrives with the caller's argument registers; the
-/// receiver's exported method for the selector takes its arguments from them in order (integers, handles and BOOL from
-/// the integer registers, floating point from xmm0..7, then the stack) and its result goes back in rax or xmm0.
-/// </summary>
-internal static unsafe class Messaging
-{
-    [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential)]
-    private struct Frame
-    {
-        public fixed long Gp[6];
-        public fixed double Xmm[8];
-        public long* Stack;
-        public fixed long RetGp[2];
-        public fixed double RetXmm[2];
-    }
-
-    /// <summary>
-    /// Lets the program's DllImport of /usr/lib/libobjc.dylib load the stand-in.
-    /// </summary>
-    public static void Install()
-    {
-        System.Runtime.Loader.AssemblyLoadContext.Default.ResolvingUnmanagedDll += (_, name) =>
-        {
-            if (name != "/usr/lib/libobjc.dylib")
-                return 0;
-            var library = Library = System.Runtime.InteropServices.NativeLibrary.Load(Path.Combine(AppContext.BaseDirectory, "libobjc.so"));
-            var set_dispatch = (delegate* unmanaged<delegate* unmanaged<Frame*, void>, void>)
-                System.Runtime.InteropServices.NativeLibrary.GetExport(library, "objc_stub_set_dispatch");
-            set_dispatch(&Dispatch);
-            return library;
-        };
-    }
-
-    /// <summary>
-    /// The stand-in library once the program has loaded it, else 0.
-    /// </summary>
-    internal static nint Library { get; private set; }
-
-    /// <summary>
-    /// The implementation that the program put on the class for the selector with class_replaceMethod, or 0.
-    /// </summary>
-    internal static nint GetMethod(nint cls, nint sel)
-    {
-        if (Library == 0)
-            return 0;
-        var get_method = (delegate* unmanaged<nint, nint, nint>)System.Runtime.InteropServices.NativeLibrary.GetExport(Library, "objc_stub_get_method");
-        return get_method(cls, sel);
-    }
-
-    [System.Runtime.InteropServices.UnmanagedCallersOnly]
-    private static void Dispatch(Frame* frame)
-    {
-        try
-        {
-            var receiver = Runtime.GetNSObject((nint)frame->Gp[0]);
-            var selector = Selector.NameOf((nint)frame->Gp[1]);
-            if (receiver == null || selector == null || receiver.FindExport(selector) is not { } method)
-                return;
-
-            int gp = 2, xmm = 0, stack = 0;
-            var parameters = method.GetParameters();
-            var args = new object?[parameters.Length];
-            for (var i = 0; i < parameters.Length; i++)
-            {
-                var type = parameters[i].ParameterType;
-                if (type == typeof(double) || type == typeof(NFloat) || type == typeof(float))
-                {
-                    var value = xmm < 8 ? frame->Xmm[xmm++] : BitConverter.Int64BitsToDouble(frame->Stack[stack++]);
-                    args[i] = type == typeof(double) ? value : type == typeof(float) ? (float)value : (object)new NFloat(value);
-                    continue;
-                }
-                var word = gp < 6 ? frame->Gp[gp++] : frame->Stack[stack++];
-                args[i] = type == typeof(bool) ? (byte)word != 0
-                    : typeof(NSObject).IsAssignableFrom(type) ? Runtime.GetNSObject((nint)word)
-                    : type == typeof(nint) ? (nint)word
-                    : Convert.ChangeType(word, type);
-            }
-
-            var result = method.Invoke(method.IsStatic ? null : receiver, args);
-            switch (result)
-            {
-                case NSObject obj: frame->RetGp[0] = obj.Handle; break;
-                case bool flag: frame->RetGp[0] = flag ? 1 : 0; break;
-                case double value: frame->RetXmm[0] = value; break;
-                case NFloat value: frame->RetXmm[0] = value.Value; break;
-                case null: break;
-                default: frame->RetGp[0] = Convert.ToInt64(result); break;
-            }
-        }
-        catch (Exception e)
-        {
-            Console.Error.WriteLine($"objc_msgSend: {e.GetBaseException().Message}");
-        }
-    }
 }

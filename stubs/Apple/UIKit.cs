@@ -1,4 +1,4 @@
-// Stands in for UIKit of the Apple bindings: UIApplication.Main as the host (creates the app delegate, drives launch, runs the main loop until termination; prints the menu-bar icon menus and the main menu, and clicks the item whose title is typed on stdin, or "Close <page>" for the close button of the window showing that page, or "Dock" for the Dock icon), menus, windows, text fields, pickers, colours, images.
+// Stands in for UIKit of the Apple bindings: UIApplication.Main as the host (creates the app delegate, drives launch, runs the main loop until termination), menus, windows, text fields, pickers, colours, images.
 using System.Runtime.InteropServices;
 using CoreFoundation;
 using Foundation;
@@ -51,7 +51,6 @@ public class UIApplication : UIResponder
         SynchronizationContext.SetSynchronizationContext(new MainLoopSynchronizationContext(loop));
         Microsoft.Maui.ApplicationModel.MacCatalystEssentials.UseMainLoop(loop);
         Microsoft.Maui.ApplicationModel.MacCatalystEssentials.Install();
-        ObjCRuntime.Messaging.Install();
 
         var application = new UIApplication();
         SharedApplication = application;
@@ -77,108 +76,12 @@ public class UIApplication : UIResponder
 
             app_delegate?.OnActivated(application);
             Console.Error.WriteLine("UIApplication: launched; Exit in the menu-bar menu, Ctrl+C or SIGTERM quits.");
-            application.PrintMenus();
         });
-        StartMenuInput(application, loop);
         loop.Run();
 
         Environment.Exit(0);
         return 0;
     }
-
-    /// <summary>
-    /// The user's clicks: each line on stdin is the title of a menu item to click (menu-bar icon menus first, then the
-    /// main menu).
-    /// </summary>
-    private static void StartMenuInput(UIApplication application, CFRunLoop loop)
-    {
-        var reader = new Thread(() =>
-        {
-            while (Console.In.ReadLine() is { } line)
-            {
-                var title = line.Trim();
-                if (title.Length > 0)
-                    loop.Post(() => application.ClickMenuItem(title));
-            }
-        }) { IsBackground = true, Name = "menu input" };
-        reader.Start();
-    }
-
-    private void PrintMenus()
-    {
-        foreach (var item in AppKit.NSStatusBar.System.Items)
-        {
-            var entries = item.Menu?.Items.Where(x => !x.Hidden)
-                .Select(x => x.IsSeparator ? "-" : x.Enabled ? x.Title : $"({x.Title})") ?? [];
-            Console.Error.WriteLine($"UIApplication: menu-bar icon \"{item.Button.ToolTip}\": {string.Join(" | ", entries)}");
-        }
-        if (MainMenu != null)
-            Console.Error.WriteLine($"UIApplication: main menu: {string.Join(" | ", MainMenu.Children.OfType<UIMenu>().Select(m => $"{m.Title} [{string.Join(", ", m.Children.Select(c => c.Title))}]"))}");
-        Console.Error.WriteLine("UIApplication: type a menu item's title and Enter to click it; \"Close AppShell\" clicks the close button of the window showing that page, \"Dock\" the Dock icon.");
-    }
-
-    internal void ClickMenuItem(string title)
-    {
-        var item = AppKit.NSStatusBar.System.Items.SelectMany(x => x.Menu?.Items ?? [])
-            .FirstOrDefault(x => !x.IsSeparator && !x.Hidden && string.Equals(x.Title, title, StringComparison.OrdinalIgnoreCase));
-        if (item != null)
-        {
-            if (!item.Enabled)
-            {
-                Console.Error.WriteLine($"UIApplication: \"{item.Title}\" is disabled.");
-                return;
-            }
-            Console.Error.WriteLine($"UIApplication: clicked \"{item.Title}\" in the menu-bar icon's menu.");
-            item.Click();
-            return;
-        }
-        if (MainMenu != null && FindAction(MainMenu, title) is { } action)
-        {
-            Console.Error.WriteLine($"UIApplication: clicked \"{action.Title}\" in the main menu.");
-            action.Perform();
-            return;
-        }
-        if (title.StartsWith("Close ", StringComparison.OrdinalIgnoreCase)
-            && (Delegate as Microsoft.Maui.IPlatformApplication)?.Application is { } maui_application)
-        {
-            // The close button of the open window whose page (or window) type has that name.
-            var name = title["Close ".Length..].Trim();
-            var window = maui_application.Windows.FirstOrDefault(w =>
-                w is Microsoft.Maui.Controls.Window { Page: { } page } && string.Equals(page.GetType().Name, name, StringComparison.OrdinalIgnoreCase)
-                || string.Equals(w.GetType().Name, name, StringComparison.OrdinalIgnoreCase));
-            if (window != null)
-            {
-                Microsoft.Maui.HostApplicationHandler.CloseWindow(maui_application, window);
-                return;
-            }
-        }
-        if (string.Equals(title, "Dock", StringComparison.OrdinalIgnoreCase))
-        {
-            ClickDockIcon();
-            return;
-        }
-        Console.Error.WriteLine($"UIApplication: no menu item \"{title}\".");
-    }
-
-    /// <summary>
-    /// A click on the Dock icon: the application's delegate gets applicationShouldHandleReopen:hasVisibleWindows:
-    /// (the method the program put on its class, if any).
-    /// </summary>
-    private unsafe void ClickDockIcon()
-    {
-        Console.Error.WriteLine("UIApplication: clicked the Dock icon.");
-        var cls = ObjCRuntime.Class.GetHandle("UINSApplicationDelegate");
-        var sel = ObjCRuntime.Selector.GetHandle("applicationShouldHandleReopen:hasVisibleWindows:");
-        var method = ObjCRuntime.Messaging.GetMethod(cls, sel);
-        if (method == 0)
-            return;
-        var has_visible_windows = (Delegate as Microsoft.Maui.IPlatformApplication)?.Application?.Windows.Count > 0 ? 1 : 0;
-        ((delegate* unmanaged[Cdecl]<nint, nint, nint, int, int>)method)(cls, sel, 0, has_visible_windows);
-    }
-
-    private static UIAction? FindAction(UIMenu menu, string title)
-        => menu.Children.OfType<UIAction>().FirstOrDefault(x => string.Equals(x.Title, title, StringComparison.OrdinalIgnoreCase))
-           ?? menu.Children.OfType<UIMenu>().Select(m => FindAction(m, title)).FirstOrDefault(x => x != null);
 
     private static void OnSignal(PosixSignalContext context)
     {
@@ -383,8 +286,6 @@ public class UIAction : UIMenuElement
 
     public static UIAction Create(string title, UIImage? image, string? identifier, UIActionHandler handler)
         => new UIAction(title, image, identifier, handler);
-
-    internal void Perform() => handler_(this);
 }
 
 /// <summary>
@@ -599,12 +500,4 @@ public class UIPickerView : UIView
     }
 
     internal nint SelectedRowInComponent(nint component) => selected_rows_.TryGetValue(component, out var row) ? row : -1;
-}
-
-/// <summary>
-/// The application delegate class of UIKit on a Mac; AppKit sends it the Dock icon's reopen message.
-/// </summary>
-[Register("UINSApplicationDelegate")]
-internal sealed class UINSApplicationDelegate : NSObject
-{
 }
