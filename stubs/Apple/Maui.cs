@@ -1,4 +1,4 @@
-// Stands in for MAUI's Mac Catalyst-only hooks: MauiUIApplicationDelegate (builds the MauiApp, sets the application's handler, creates its first window), MauiUISceneDelegate, AddiOS/WillTerminate, MauiPicker.
+// Stands in for MAUI's Mac Catalyst-only hooks: MauiUIApplicationDelegate (builds the MauiApp, sets the application's handler, creates its first window; opened windows are printed on stderr), MauiUISceneDelegate, AddiOS/WillTerminate, MauiPicker.
 using Foundation;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Handlers;
@@ -98,6 +98,7 @@ namespace Microsoft.Maui
         internal void CreateWindow(IPersistedState? state)
         {
             var window = VirtualView.CreateWindow(new ActivationState(MauiContext!, state ?? new PersistedState()));
+            Console.Error.WriteLine($"UIApplication: window opened: {window.GetType().Name} ({(window as Microsoft.Maui.Controls.Window)?.Page?.GetType().Name})");
             window.Created();
             if (state != null)
                 window.Activated();

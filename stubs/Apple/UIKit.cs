@@ -1,4 +1,4 @@
-// Stands in for UIKit of the Apple bindings: UIApplication.Main as the host (creates the app delegate, drives launch, runs the main loop until termination), menus, windows, text fields, pickers, colours, images.
+// Stands in for UIKit of the Apple bindings: UIApplication.Main as the host (creates the app delegate, drives launch, runs the main loop until termination; prints the main menu and clicks the item whose title is typed on stdin), menus, windows, text fields, pickers, colours, images.
 using System.Runtime.InteropServices;
 using CoreFoundation;
 using Foundation;
@@ -76,12 +76,40 @@ public class UIApplication : UIResponder
 
             app_delegate?.OnActivated(application);
             Console.Error.WriteLine("UIApplication: launched; Exit in the menu-bar menu, Ctrl+C or SIGTERM quits.");
+            Console.Error.WriteLine($"UIApplication: main menu: {string.Join(" | ", application.MainMenu.Children.OfType<UIMenu>().Select(m => $"{m.Title} [{string.Join(", ", m.Children.Select(c => c.Title))}]"))}; type an item's title and Enter to click it.");
         });
+        StartMenuInput(application, loop);
         loop.Run();
 
         Environment.Exit(0);
         return 0;
     }
+
+    /// <summary>
+    /// The user's clicks in the main menu: each line on stdin is the title of an item to click.
+    /// </summary>
+    private static void StartMenuInput(UIApplication application, CFRunLoop loop)
+    {
+        new Thread(() =>
+        {
+            while (Console.In.ReadLine() is { } line)
+            {
+                var title = line.Trim();
+                loop.Post(() =>
+                {
+                    if (application.MainMenu is { } menu && FindAction(menu, title) is { } action)
+                    {
+                        Console.Error.WriteLine($"UIApplication: clicked \"{action.Title}\" in the main menu.");
+                        action.Perform();
+                    }
+                });
+            }
+        }) { IsBackground = true, Name = "menu input" }.Start();
+    }
+
+    private static UIAction? FindAction(UIMenu menu, string title)
+        => menu.Children.OfType<UIAction>().FirstOrDefault(x => string.Equals(x.Title, title, StringComparison.OrdinalIgnoreCase))
+           ?? menu.Children.OfType<UIMenu>().Select(m => FindAction(m, title)).FirstOrDefault(x => x != null);
 
     private static void OnSignal(PosixSignalContext context)
     {
@@ -286,6 +314,8 @@ public class UIAction : UIMenuElement
 
     public static UIAction Create(string title, UIImage? image, string? identifier, UIActionHandler handler)
         => new UIAction(title, image, identifier, handler);
+
+    internal void Perform() => handler_(this);
 }
 
 /// <summary>
