@@ -1,3 +1,4 @@
+extern alias mac;
 using System.Net;
 using Microsoft.Extensions.DependencyInjection;
 using ScreenInStyle.AppSettings.Capability;
@@ -24,7 +25,7 @@ public class MauiProgramTests
         // As UIApplication.Main launches it: the delegate's WillFinishLaunching runs MauiProgram.CreateMauiApp().
         var app = new AppDelegate();
         app.WillFinishLaunching(null!, new Foundation.NSDictionary());
-        Assert.IsType<App>(app.Services.GetRequiredService<IApplication>());
+        Assert.IsType<mac::ScreenInStyle.App>(app.Services.GetRequiredService<IApplication>());
         // The update wizard's pages show a found update: the check finds one in the feed.
         using var listener = new HttpListener();
         listener.Prefixes.Add(new Uri(app.Services.GetRequiredService<IAppCapabilityService>().SisInformationUrl).GetLeftPart(UriPartial.Authority) + "/");

@@ -1,3 +1,4 @@
+extern alias mac;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Dispatching;
 using ScreenInStyle.AppSettings;
@@ -43,7 +44,7 @@ sealed class MacUiApp : IDisposable
         services.AddSingleton<INavigationService>(new RecordedNavigation(app.Routes));
         app.Services = services.BuildServiceProvider();
         IPlatformApplication.Current = new PlatformApplication(app.Services);
-        Microsoft.Maui.Controls.Application.Current = new App(app.Services);
+        Microsoft.Maui.Controls.Application.Current = new mac::ScreenInStyle.App(app.Services);
         return app;
     }
 
