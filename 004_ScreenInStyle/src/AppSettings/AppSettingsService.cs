@@ -77,6 +77,8 @@ namespace ScreenInStyle.AppSettings
                     Converters = Converters
                 };
                 var text = JsonConvert.SerializeObject(settings_, serializer_settings);
+                // The app data folder does not exist before the first save.
+                Directory.CreateDirectory(Path.GetDirectoryName(setting_file_path_)!);
                 await File.WriteAllTextAsync(setting_file_path_, text).ConfigureAwait(false);
             }
             catch (IOException e)

@@ -16,7 +16,8 @@ public class AppSettingsServiceTests : IDisposable
 
     public void Dispose() => Directory.Delete(dir_, true);
 
-    AppSettingsService NewService() => new(Path.Combine(dir_, "settings.json"), Path.Combine(dir_, "menu_restrictions.json"));
+    // The app data folder ("Screen InStyle") is not there before the first save.
+    AppSettingsService NewService() => new(Path.Combine(dir_, "Screen InStyle", "settings.json"), Path.Combine(dir_, "menu_restrictions.json"));
 
     [Fact]
     public async Task SettingsRoundTripThroughSettingsJson()
@@ -56,7 +57,8 @@ public class AppSettingsServiceTests : IDisposable
     [InlineData("{ not json", false)]
     public async Task LoadTurnsOnCompatibilityModeOnlyForHotkeysThatNeedIt(string json, bool expected)
     {
-        File.WriteAllText(Path.Combine(dir_, "settings.json"), json);
+        Directory.CreateDirectory(Path.Combine(dir_, "Screen InStyle"));
+        File.WriteAllText(Path.Combine(dir_, "Screen InStyle", "settings.json"), json);
         var service = NewService();
         await service.Load();
 
