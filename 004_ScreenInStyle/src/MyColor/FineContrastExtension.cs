@@ -1,4 +1,4 @@
-using ZenlaLio.Emc;
+using static ZenlaLio.Emc;
 using System.Linq;
 
 namespace ScreenInStyle.MyColor;
