@@ -106,11 +106,6 @@ public static class CGEvent
         return new CFMachPort { Enabled = true };
     }
 
-    public static void TapEnable(CFMachPort machPort)
-    {
-        machPort.Enabled = true;
-    }
-
     public static void TapDisable(CFMachPort machPort)
     {
         machPort.Enabled = false;

@@ -505,7 +505,6 @@ public class UIPickerViewModel : NSObject
 /// </summary>
 public class UIPickerView : UIView
 {
-    private readonly Dictionary<nint, nint> selected_rows_ = new();
     private string[][] rows_ = [];
 
     public UIPickerViewModel? Model { get; set; }
@@ -525,9 +524,5 @@ public class UIPickerView : UIView
 
     public void Select(nint row, nint component, bool animated)
     {
-        if (component < rows_.Length && row < rows_[component].Length)
-            selected_rows_[component] = row;
     }
-
-    internal nint SelectedRowInComponent(nint component) => selected_rows_.TryGetValue(component, out var row) ? row : -1;
 }
