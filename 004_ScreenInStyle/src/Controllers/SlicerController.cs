@@ -59,9 +59,10 @@ namespace ScreenInStyle.Controllers
             this.configurations = configs;
             // The handler is attached before the enabled check, so toggling IsEnabled later can
             // still run Init or UnInit.
+            // A change loaded on the server poll thread is applied on the WPF dispatcher too.
             configurations.ConfigurationChanged += (object o, EventArgs e) =>
             {
-                UpdateConfigurations();
+                System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(UpdateConfigurations));
             };
             this.presets = presets;
             _Layouts.AddRange(presets);

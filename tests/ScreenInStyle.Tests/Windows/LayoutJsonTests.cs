@@ -1,6 +1,5 @@
 using System.Drawing;
 using Newtonsoft.Json;
-using ILayout = ScreenInStyle.Models.Common.ILayout;
 using ScreenInStyle.Models.PbyPPinP;
 
 namespace ScreenInStyle.Tests.Windows;

@@ -7,6 +7,8 @@ namespace ScreenInStyle.Models.Settings {
     public class MPUConfig {
         public event EventHandler ConfigurationChanged;
 
+        private (bool, bool, bool)? _announced;
+
         public bool WarpEnabled { get; set; }
         public bool SmoothEnabled { get; set; }
         public bool PositionIndicatorEnabled { get; set; }
@@ -15,7 +17,8 @@ namespace ScreenInStyle.Models.Settings {
         /// With no argument, every switch is reset to off.
         /// </summary>
         public void init(MPUConfig config = null) {
-            // A reset (no argument) is followed by the values read, so only the latter are announced.
+            // A reset (no argument) is followed by the values read, so only the latter are announced,
+            // and only when they differ from the values last announced.
             bool isReset = config == null;
             if (isReset) {
                 config = new MPUConfig();
@@ -23,12 +26,13 @@ namespace ScreenInStyle.Models.Settings {
             this.WarpEnabled = config.WarpEnabled;
             this.SmoothEnabled = config.SmoothEnabled;
             this.PositionIndicatorEnabled = config.PositionIndicatorEnabled;
-            if (!isReset) {
+            if (!isReset && (this.WarpEnabled, this.SmoothEnabled, this.PositionIndicatorEnabled) != _announced) {
                 this.NotifyChange();
             }
         }
 
         public void NotifyChange() {
+            _announced = (this.WarpEnabled, this.SmoothEnabled, this.PositionIndicatorEnabled);
             this.ConfigurationChanged?.Invoke(this, EventArgs.Empty);
         }
     }

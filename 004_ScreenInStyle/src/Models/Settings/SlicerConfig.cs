@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 using ScreenInStyle.Models.Common;
 
 namespace ScreenInStyle.Models.Settings {
@@ -10,6 +11,8 @@ namespace ScreenInStyle.Models.Settings {
     public class SlicerConfig {
         public event EventHandler ConfigurationChanged;
 
+        private string _announced;
+
         public bool IsEnabled { get; set; }
         public bool IsRightClickControlEnabled { get; set; }
         public List<SlicerConfigItem> Items { get; set; } = new List<SlicerConfigItem>();
@@ -19,7 +22,8 @@ namespace ScreenInStyle.Models.Settings {
         /// With no argument, Slicer is off and both lists are empty.
         /// </summary>
         public void init(SlicerConfig config = null) {
-            // A reset (no argument) is followed by the values read, so only the latter are announced.
+            // A reset (no argument) is followed by the values read, so only the latter are announced,
+            // and only when they differ from the values last announced.
             bool isReset = config == null;
             if (isReset) {
                 config = new SlicerConfig();
@@ -28,12 +32,13 @@ namespace ScreenInStyle.Models.Settings {
             this.IsRightClickControlEnabled = config.IsRightClickControlEnabled;
             this.Items = new List<SlicerConfigItem>(config.Items);
             this.CustomLayout = new List<ILayout>(config.CustomLayout);
-            if (!isReset) {
+            if (!isReset && JsonConvert.SerializeObject(this) != _announced) {
                 this.NotifyChange();
             }
         }
 
         public void NotifyChange() {
+            _announced = JsonConvert.SerializeObject(this);
             this.ConfigurationChanged?.Invoke(this, EventArgs.Empty);
         }
     }
