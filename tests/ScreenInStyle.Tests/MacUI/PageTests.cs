@@ -1,8 +1,10 @@
+using ScreenInStyle.Slicer.Setting;
 using ScreenInStyle.UI.Contents;
 using ScreenInStyle.UI.Contents.Hotkeys.LayoutPages;
 using ScreenInStyle.UI.Contents.HotkeyVM;
 using ScreenInStyle.UI.Contents.MultiMonitorSyncVM;
 using ScreenInStyle.UI.Contents.Slicer;
+using ScreenInStyleCommon.Resources.Strings;
 using static ScreenInStyleCommon.ZenlaLio.EmcTypes;
 
 namespace ScreenInStyle.Tests.MacUI;
@@ -145,6 +147,31 @@ public class PageTests : IDisposable
         var stored = (await StoredSettings()).MyColor;
         Assert.True(stored.Enabled);
         Assert.Equal(("EV3895", "B0000002", 60u), (stored.Configuration?.Product, stored.Configuration?.Serial, stored.Configuration?.Brightness));
+    }
+
+    [Fact]
+    public async Task SlicerPageRegistersALayoutPerMonitor()
+    {
+        app_ = await MacUiApp.Start();
+        var view_model = (SlicerPageViewModel)app_.Get<SlicerPage>().BindingContext;
+        void Register(ConfigType target, string product, int layout)
+        {
+            view_model.SelectedMonitor = view_model.Monitors.Single(x => x.ConfigType == target && x.Monitor.Product == product);
+            view_model.SelectedLayout = view_model.Layouts[layout];
+            view_model.RegisterCommand.Execute(null);
+        }
+
+        Register(ConfigType.Specific, "EV2760", 0);
+        Register(ConfigType.Specific, "EV3895", 1);
+        Register(ConfigType.Product, "EV3895", 2);
+        Register(ConfigType.Specific, "EV2760", 1);
+        view_model.SelectedRegisteredSetting = view_model.RegisteredSettings.Single(x => x.Monitor.Serial == "B0000002");
+        view_model.RemoveCommand.Execute(null);
+
+        // The page opened again lists what stays registered.
+        var reopened = (SlicerPageViewModel)app_.Get<SlicerPage>().BindingContext;
+        Assert.Equal([(string.Format(AppStrings.allSerialNumberProductName, "EV3895"), view_model.Layouts[2].Name), ("EV2760 (A0000001)", view_model.Layouts[1].Name)],
+            reopened.RegisteredSettings.Select(x => (x.DisplayMonitorName, x.LayoutItem.Name)));
     }
 
     [Fact]

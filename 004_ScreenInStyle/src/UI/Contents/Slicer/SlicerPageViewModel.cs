@@ -11,8 +11,9 @@ using ScreenInStyle.UI.Contents.Slicer.LayoutCustomize;
 namespace ScreenInStyle.UI.Contents.Slicer;
 
 /// <summary>
-/// View model of the Slicer (screen layout) page: Slicer on/off, the layout used on every monitor, and the custom
-/// layouts made with the layout customizer. Every change is stored at once.
+/// View model of the Slicer (screen layout) page: Slicer on/off, the layout registered for every monitor, the
+/// monitors of a product or one monitor, and the custom layouts made with the layout customizer. Every change is
+/// stored at once.
 /// </summary>
 public partial class SlicerPageViewModel : ObservableObject
 {
@@ -36,18 +37,35 @@ public partial class SlicerPageViewModel : ObservableObject
     [ObservableProperty]
     private bool isCustomLayoutFull;
 
+    /// <summary>
+    /// Targets of a layout among the connected monitors: each monitor, all monitors of each product, every monitor.
+    /// </summary>
+    [ObservableProperty]
+    private List<MonitorItem> monitors = [];
+
+    [ObservableProperty]
+    private MonitorItem? selectedMonitor;
+
+    [ObservableProperty]
+    private ObservableCollection<RegisteredSettingItem> registeredSettings = [];
+
+    [ObservableProperty]
+    private RegisteredSettingItem? selectedRegisteredSetting;
+
     private bool loading_;
     private LayoutItem? editing_item_;
 
     private readonly IAppSettingsService app_settings_service_;
     private readonly IAppCapabilityService app_capability_service_;
     private readonly ILayoutCustomizer layout_customizer_;
+    private readonly IMonitorService monitor_service_;
 
-    public SlicerPageViewModel(IAppSettingsService app_settings_service, IAppCapabilityService app_capability_service, ILayoutCustomizer layout_customizer)
+    public SlicerPageViewModel(IAppSettingsService app_settings_service, IAppCapabilityService app_capability_service, ILayoutCustomizer layout_customizer, IMonitorService monitor_service)
     {
         app_settings_service_ = app_settings_service;
         app_capability_service_ = app_capability_service;
         layout_customizer_ = layout_customizer;
+        monitor_service_ = monitor_service;
         layout_customizer_.Done += OnCustomizeDone;
         Load();
     }
@@ -63,7 +81,22 @@ public partial class SlicerPageViewModel : ObservableObject
         IsCustomLayoutFull = settings.CustomLayouts.Count >= MaxCustomLayouts;
         var selected_id = settings.LayoutSettings.FirstOrDefault(x => x.Type == ConfigType.All)?.LayoutId;
         SelectedLayout = Layouts.FirstOrDefault(x => x.Layout != null && x.Layout.Id == selected_id);
+        var monitors = monitor_service_.SupportedControllableMonitors.OrderBy(x => x.Product).ThenBy(x => x.Serial).ToList();
+        // MonitorItem takes the first of its monitors, so "every monitor" is offered while one is connected.
+        Monitors = monitors.Select(x => new MonitorItem(x))
+            .Concat(monitors.GroupBy(x => x.Product).Select(x => new MonitorItem(x, ConfigType.Product)))
+            .Concat(monitors.Take(1).Select(_ => new MonitorItem(monitors, ConfigType.Settings)))
+            .ToList();
+        SelectedMonitor = Monitors.FirstOrDefault();
+        LoadRegisteredSettings();
         loading_ = false;
+    }
+
+    private void LoadRegisteredSettings()
+    {
+        RegisteredSettings = new(from setting in app_settings_service_.Settings.Slicer.LayoutSettings
+                                 join item in Layouts.Where(x => x.Layout != null) on setting.LayoutId equals item.Layout!.Id
+                                 select new RegisteredSettingItem(item, setting.Target));
     }
 
     partial void OnLayoutSelectionEnabledChanged(bool value)
@@ -74,15 +107,29 @@ public partial class SlicerPageViewModel : ObservableObject
     }
 
     /// <summary>
-    /// The selected layout is used on every monitor.
+    /// Registers the selected layout for the selected target, replacing the setting of that same target only.
     /// </summary>
-    partial void OnSelectedLayoutChanged(LayoutItem? value)
+    [RelayCommand]
+    private void Register()
     {
-        if (loading_ || value?.Layout is null) return;
+        if (SelectedMonitor is null || SelectedLayout?.Layout is null) return;
+        var target = new MonitorIdentifier(
+            SelectedMonitor.ConfigType == ConfigType.Specific ? SelectedMonitor.Monitor.Serial : LayoutSetting.Constants.AnyKey,
+            SelectedMonitor.ConfigType == ConfigType.Settings ? LayoutSetting.Constants.AnyKey : SelectedMonitor.Monitor.Product);
         var settings = app_settings_service_.Settings.Slicer;
-        settings.LayoutSettings.Clear();
-        settings.LayoutSettings.Add(new LayoutSetting(value.Layout.Id, new MonitorIdentifier(LayoutSetting.Constants.AnyKey, LayoutSetting.Constants.AnyKey)));
+        settings.LayoutSettings.RemoveAll(x => target.IsSameMonitor(x.Target));
+        settings.LayoutSettings.Add(new LayoutSetting(SelectedLayout.Layout.Id, target));
         _ = Store();
+        LoadRegisteredSettings();
+    }
+
+    [RelayCommand]
+    private void Remove()
+    {
+        if (SelectedRegisteredSetting is null) return;
+        app_settings_service_.Settings.Slicer.LayoutSettings.Remove(SelectedRegisteredSetting.LayoutSetting);
+        _ = Store();
+        LoadRegisteredSettings();
     }
 
     /// <summary>
