@@ -7,6 +7,7 @@ using ScreenInStyle.MonitorManagement;
 using ScreenInStyle.Slicer.Layout;
 using ScreenInStyle.Slicer.Setting;
 using ScreenInStyle.UI.Contents.Slicer.LayoutCustomize;
+using ScreenInStyleCommon.Resources.Strings;
 
 namespace ScreenInStyle.UI.Contents.Slicer;
 
@@ -168,6 +169,9 @@ public partial class SlicerPageViewModel : ObservableObject
         }
         else
         {
+            // The customizer's layout has no names; it is named "Custom N" as the Windows page names it.
+            var name = AppStrings.custom + " " + (settings.CustomLayouts.Count + 1);
+            new LayoutItem(null, true, true) { Layout = layout }.UpdateLayoutNames(new() { ["ja"] = name, ["en"] = name });
             settings.CustomLayouts.Add(layout);
         }
         editing_item_ = null;
