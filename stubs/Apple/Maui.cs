@@ -81,7 +81,12 @@ namespace Microsoft.Maui
             new(ElementCommandMapper)
             {
                 [nameof(IApplication.OpenWindow)] = (handler, _, args) => handler.CreateWindow((args as OpenWindowRequest)?.State),
-                [nameof(IApplication.CloseWindow)] = (_, _, args) => (args as IWindow)?.Destroying(),
+                // A window closed already (the customizer closes its windows twice) is left alone, as the Mac does.
+                [nameof(IApplication.CloseWindow)] = (_, application, args) =>
+                {
+                    if (args is IWindow window && application.Windows.Contains(window))
+                        window.Destroying();
+                },
                 ["Terminate"] = (handler, _, _) => handler.PlatformView.Terminate(),
             };
 
