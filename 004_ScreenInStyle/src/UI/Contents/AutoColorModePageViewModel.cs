@@ -61,19 +61,22 @@ public partial class AutoColorModePageViewModel : ObservableObject
     private readonly IAppMonitor app_monitor_;
     private readonly IMonitorService monitor_service_;
     private readonly INavigationService navigation_;
+    private readonly ISuppressToken suppress_token_;
 
-    public AutoColorModePageViewModel(IAppSettingsService app_settings_service, IAppCapabilityService app_capability_service, IAppMonitor app_monitor, IMonitorService monitor_service, INavigationService navigation)
+    public AutoColorModePageViewModel(IAppSettingsService app_settings_service, IAppCapabilityService app_capability_service, IAppMonitor app_monitor, IMonitorService monitor_service, INavigationService navigation, ISuppressToken suppress_token)
     {
         app_settings_service_ = app_settings_service;
         app_capability_service_ = app_capability_service;
         app_monitor_ = app_monitor;
         monitor_service_ = monitor_service;
         navigation_ = navigation;
+        suppress_token_ = suppress_token;
     }
 
     [RelayCommand]
     private void Enter()
     {
+        suppress_token_.Suppress();
         var settings = app_settings_service_.Settings.AutoColorMode;
         ColorModes = app_capability_service_.AllColorModes
             .Select(x => new ColorModeItem((FineContrast)x.Key, x.Value))
@@ -94,6 +97,7 @@ public partial class AutoColorModePageViewModel : ObservableObject
     [RelayCommand]
     private void Exit()
     {
+        suppress_token_.Unsuppress();
     }
 
     /// <summary>

@@ -66,18 +66,21 @@ public partial class MyColorSettingPageViewModel : ObservableObject
     private readonly IAppSettingsService app_settings_service_;
     private readonly IAppCapabilityService app_capability_service_;
     private readonly INavigationService navigation_;
+    private readonly ISuppressToken suppress_token_;
 
-    public MyColorSettingPageViewModel(IMonitorService monitor_service, IAppSettingsService app_settings_service, IAppCapabilityService app_capability_service, INavigationService navigation)
+    public MyColorSettingPageViewModel(IMonitorService monitor_service, IAppSettingsService app_settings_service, IAppCapabilityService app_capability_service, INavigationService navigation, ISuppressToken suppress_token)
     {
         monitor_service_ = monitor_service;
         app_settings_service_ = app_settings_service;
         app_capability_service_ = app_capability_service;
         navigation_ = navigation;
+        suppress_token_ = suppress_token;
     }
 
     [RelayCommand]
     private void Enter()
     {
+        suppress_token_.Suppress();
         var settings = app_settings_service_.Settings.MyColor;
         Enabled = settings.Enabled;
         AutoApply = settings.AutoApply;
@@ -95,6 +98,7 @@ public partial class MyColorSettingPageViewModel : ObservableObject
     [RelayCommand]
     private void Exit()
     {
+        suppress_token_.Unsuppress();
     }
 
     /// <summary>

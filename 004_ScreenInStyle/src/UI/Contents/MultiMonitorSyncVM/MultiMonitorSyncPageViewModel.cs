@@ -52,17 +52,20 @@ public partial class MultiMonitorSyncPageViewModel : ObservableObject
     private readonly IMonitorService monitor_service_;
     private readonly IAppSettingsService app_settings_service_;
     private readonly INavigationService navigation_;
+    private readonly ISuppressToken suppress_token_;
 
-    public MultiMonitorSyncPageViewModel(IMonitorService monitor_service, IAppSettingsService app_settings_service, INavigationService navigation)
+    public MultiMonitorSyncPageViewModel(IMonitorService monitor_service, IAppSettingsService app_settings_service, INavigationService navigation, ISuppressToken suppress_token)
     {
         monitor_service_ = monitor_service;
         app_settings_service_ = app_settings_service;
         navigation_ = navigation;
+        suppress_token_ = suppress_token;
     }
 
     [RelayCommand]
     private void Enter()
     {
+        suppress_token_.Suppress();
         var settings = app_settings_service_.Settings.MultiMonitorSync;
         (SyncColorMode, SyncBrightness, SyncContrast, SyncColorTemperature, SyncGamma, SyncAutoEcoView) =
             (settings.SyncColorMode, settings.SyncBrightness, settings.SyncContrast, settings.SyncColorTemperature, settings.SyncGamma, settings.SyncAutoEcoView);
@@ -81,6 +84,7 @@ public partial class MultiMonitorSyncPageViewModel : ObservableObject
     [RelayCommand]
     private void Exit()
     {
+        suppress_token_.Unsuppress();
     }
 
     [RelayCommand]
