@@ -1,3 +1,5 @@
+using ScreenInStyle.AppSettings;
+
 namespace ScreenInStyle.UI.Common;
 
 /// <summary>
@@ -5,13 +7,24 @@ namespace ScreenInStyle.UI.Common;
 /// </summary>
 public class CompatibilityModeConfirmationHelper
 {
+    private readonly IAppSettingsService app_settings_service_;
+
+    public CompatibilityModeConfirmationHelper(IAppSettingsService app_settings_service)
+    {
+        app_settings_service_ = app_settings_service;
+    }
+
     /// <summary>
     /// True until the user has confirmed.
     /// </summary>
     public bool IsConfirmationRequired { get; private set; } = true;
 
+    /// <summary>
+    /// Allows compatibility mode in the settings, so the next monitor detection turns it on.
+    /// </summary>
     public void Confirmed()
     {
         IsConfirmationRequired = false;
+        app_settings_service_.Settings.General.AllowUseCompatibilityMode = true;
     }
 }

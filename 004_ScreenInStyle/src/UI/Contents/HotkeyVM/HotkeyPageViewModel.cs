@@ -81,7 +81,7 @@ public partial class HotkeyPageViewModel : ObservableObject, IQueryAttributable
 
     private HotkeySettings latest_state_ = new();
     private bool latest_state_received_;
-    private CompatibilityModeConfirmationHelper compatibility_mode_confirmation_helper_ = new();
+    private CompatibilityModeConfirmationHelper compatibility_mode_confirmation_helper_;
     private Popup? preview_popup_;
 
     private readonly IAppSettingsService app_settings_service_;
@@ -99,6 +99,7 @@ public partial class HotkeyPageViewModel : ObservableObject, IQueryAttributable
         navigation_ = navigation;
         window_service_ = window_service;
         suppress_token_ = suppress_token;
+        compatibility_mode_confirmation_helper_ = new(app_settings_service);
     }
 
     /// <summary>
