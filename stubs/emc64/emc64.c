@@ -269,7 +269,7 @@ GET(EcoViewOptimizerEnable, F_OPTIMIZER, EM_BOOL, optimizer)
 SET(EcoViewOptimizerEnable, F_OPTIMIZER, EM_BOOL, optimizer, 1)
 EM_ERROR EmCtrlGetEcoViewOptimizerStatus(S, EM_BOOL* adjustable)
 {
-    BEGIN(F_OPTIMIZER) *adjustable = m->optimizer && m->brightness < m->brightness_max; END
+    BEGIN(F_OPTIMIZER) *adjustable = m->brightness < m->brightness_max; END
 }
 BOOL_FEATURE(EcoViewSense, F_SENSE, sense)
 
