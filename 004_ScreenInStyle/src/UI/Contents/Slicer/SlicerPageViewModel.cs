@@ -165,7 +165,8 @@ public partial class SlicerPageViewModel : ObservableObject
         if (editing_item_?.Layout is ILayout edited)
         {
             var index = settings.CustomLayouts.FindIndex(x => x.Id == edited.Id);
-            if (index >= 0) settings.CustomLayouts[index] = layout;
+            // The edited layout keeps its id and names (as on Windows), so its registered settings stay with it.
+            if (index >= 0 && layout is GridLayout grid) settings.CustomLayouts[index] = new GridLayout(edited.Id, new(edited.Names), grid.Rows, grid.Columns, grid.CellMap);
         }
         else
         {
