@@ -4,6 +4,7 @@ using ScreenInStyle.AutoColorMode.Setting;
 using ScreenInStyle.Hotkey;
 using ScreenInStyle.Hotkey.Setting;
 using ScreenInStyle.MonitorManagement;
+using ScreenInStyle.MyColor;
 using ScreenInStyle.Slicer.Layout;
 using ScreenInStyle.Slicer.Setting;
 using static ScreenInStyleCommon.ZenlaLio.EmcTypes;
@@ -32,6 +33,8 @@ public class AppSettingsServiceTests : IDisposable
         settings.Slicer.LayoutSettings.Add(new LayoutSetting("two", new MonitorIdentifier("any", "EV2760")));
         settings.Slicer.CustomLayouts.Add(new GridLayout("two", new() { ["en"] = "Two" }, [1], [0.5, 0.5], [[0, 1]]));
         settings.AutoColorMode.RegisteredApps.Add(new RegisteredApp(new RunningApp("com.example.viewer", "Viewer"), FineContrast.sRGB));
+        // A monitor without auto eco view details stores them as null.
+        settings.MyColor.Configuration = new MyColorConfiguration("EV2760", "A0000001", FineContrast.sRGB, 50, 100, null, null, null, new AutoEcoViewSettings(MonitorManagement.Condition.On, null!), null!, null, null, null, default);
         await service.Store();
 
         var loaded = NewService();
@@ -49,6 +52,7 @@ public class AppSettingsServiceTests : IDisposable
         var layout = Assert.IsType<GridLayout>(Assert.Single(read.Slicer.CustomLayouts));
         Assert.Equal(("two", "Two", "0.5 0.5"), (layout.Id, layout.Names["en"], string.Join(" ", layout.Columns)));
         Assert.Equal(new RegisteredApp(new RunningApp("com.example.viewer", "Viewer"), FineContrast.sRGB), Assert.Single(read.AutoColorMode.RegisteredApps));
+        Assert.Equal(new AutoEcoViewSettings(MonitorManagement.Condition.On, null!), read.MyColor.Configuration?.AutoEcoViewSetting);
     }
 
     [Theory]

@@ -39,6 +39,11 @@ public abstract class TypedInterfaceConverter : JsonConverter
     /// </summary>
     public override object ReadJson(JsonReader reader, Type objectType, object? existingValue, JsonSerializer serializer)
     {
+        if (reader.TokenType == JsonToken.Null)
+        {
+            return null!;
+        }
+
         var obj = JObject.Load(reader);
         if (!obj.TryGetValue(TypeKey, out var keyObj))
         {

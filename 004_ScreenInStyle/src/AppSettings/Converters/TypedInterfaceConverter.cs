@@ -22,8 +22,12 @@ namespace ScreenInStyle.AppSettings.Converters
         public override object ReadJson(JsonReader reader, Type objectType,
             object? existingValue, JsonSerializer serializer)
         {
-            // The value must be a JSON object. A missing key or an unmapped identifier throws,
-            // which fails the whole deserialization rather than only this entry.
+            // The value must be a JSON object or null, which WriteJson writes for a null value. A
+            // missing key or an unmapped identifier throws, which fails the whole deserialization
+            // rather than only this entry.
+            if (reader.TokenType == JsonToken.Null)
+                return null!;
+
             var jo = JObject.Load(reader);
             if (!jo.TryGetValue(TypeKey, out var type_name))
                 throw new JsonReaderException("Type key not found.");
