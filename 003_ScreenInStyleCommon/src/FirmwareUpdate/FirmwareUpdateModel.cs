@@ -120,7 +120,7 @@ namespace ScreenInStyleCommon.FirmwareUpdate
             ProductUpdateFailureReason.FileAccessError => "FWU-PRD-001",
             ProductUpdateFailureReason.ContentValidationError => "FWU-PRD-002",
             ProductUpdateFailureReason.TargetMonitorNotFound => "FWU-PRD-003",
-            ProductUpdateFailureReason.DeviceUpdateError => "FWU-PRD-003",
+            ProductUpdateFailureReason.DeviceUpdateError => "FWU-PRD-004",
             _ => "FWU-PRD-999"
         };
     }
