@@ -30,7 +30,7 @@ namespace ScreenInStyle.Common
             string path = "/tmp/" + lock_name_;
             // O_NONBLOCK makes a held lock fail at once instead of waiting. O_TRUNC empties the
             // file on every successful start.
-            opened_fd_ = NativeMethods.open(path, OpenFlags.O_NONBLOCK | OpenFlags.O_EXLOCK | OpenFlags.O_CREAT | OpenFlags.O_TRUNC, LOCK_FILE_PERMISSION);
+            opened_fd_ = NativeMethods.open(path, OpenFlags.O_NONBLOCK | OpenFlags.O_EXLOCK | OpenFlags.O_CREAT | OpenFlags.O_TRUNC | OpenFlags.O_NOFOLLOW, LOCK_FILE_PERMISSION);
 
             if (opened_fd_ > 0)
             {
@@ -106,6 +106,7 @@ namespace ScreenInStyle.Common
             O_EXLOCK = 0x0020, // File open(2) flag for exclusive lock
             O_CREAT = 0x0200, // Create file if it doesn't exist
             O_TRUNC = 0x0400, // Truncate size to 0
+            O_NOFOLLOW = 0x0100, // Don't follow symbolic links
         }
 
         /// <summary>
