@@ -1481,7 +1481,7 @@ namespace ScreenInStyle.Controllers
                 }
             }
 
-            return 0;
+            return null;
         }
 
         /// <summary>
@@ -2065,6 +2065,7 @@ namespace ScreenInStyle.Controllers
             sd.size = (NativeMethods.EmCtrlSplitDisplaySize)(pinpWindowSize ?? 0);
             sd.usbWindow = usbSelection;
             sd.soundWindow = soundSelection;
+            bool result = false;
 
             if (EmErrorMethods.EmSUCCEEDED(NativeMethods.EmCtrlSetSplitDisplaySettings(serial, product, (NativeMethods.EmCtrlSplitDisplayMode)displayMode, sd, prts, (uint)n)))
             {
@@ -2074,6 +2075,10 @@ namespace ScreenInStyle.Controllers
                 {
                     App.appController.logController.logger.Debug("0");
                 }
+                else
+                {
+                    result = true;
+                }
             }
             else
             {
@@ -2082,7 +2087,7 @@ namespace ScreenInStyle.Controllers
 
             Marshal.FreeHGlobal(prts);
 
-            return false;
+            return result;
         }
 
         public uint? getInputPort(string serial, string product)
@@ -2442,33 +2447,37 @@ namespace ScreenInStyle.Controllers
             if (System.Threading.Monitor.TryEnter(_lockObject, 5000))
             {
                 App.appController.logController.logger.Debug("TryEnter true");
-
-                // Rounds the report size up to whole bytes. For example, 12 bits × 3 items = 36
-                // bits, and (36 + 7) / 8 gives 5 bytes. A zero size or a null data pointer leaves
-                // the array empty, and handlers still receive it.
-                int dataSize = (nBits * nCnt + 7) / 8;
-                byte[] data = new byte[dataSize];
-                if (dataSize > 0 && pcdata != IntPtr.Zero)
+                try
                 {
-                    Marshal.Copy(pcdata, data, 0, dataSize);
-                }
-
-                foreach (Monitor monitor in supportedMonitorList())
-                {
-                    // Only a monitor whose USB handle matches the reporting handle receives the
-                    // report. The break stops delivery after the first match.
-                    if (new IntPtr(h) == monitor.handle)
+                    // Rounds the report size up to whole bytes. For example, 12 bits × 3 items = 36
+                    // bits, and (36 + 7) / 8 gives 5 bytes. A zero size or a null data pointer leaves
+                    // the array empty, and handlers still receive it.
+                    int dataSize = (nBits * nCnt + 7) / 8;
+                    byte[] data = new byte[dataSize];
+                    if (dataSize > 0 && pcdata != IntPtr.Zero)
                     {
-                        App.appController.logController.logger.Debug("monitor: " + monitor.serial + " " + monitor.product);
-                        App.appController.powerController.onReport(monitor.serial, monitor.product, page, usage, data);
-                        App.appController.multiMonitorSyncController.onReport(monitor.serial, monitor.product, page, usage, data);
-                        break;
+                        Marshal.Copy(pcdata, data, 0, dataSize);
+                    }
+
+                    foreach (Monitor monitor in supportedMonitorList())
+                    {
+                        // Only a monitor whose USB handle matches the reporting handle receives the
+                        // report. The break stops delivery after the first match.
+                        if (new IntPtr(h) == monitor.handle)
+                        {
+                            App.appController.logController.logger.Debug("monitor: " + monitor.serial + " " + monitor.product);
+                            App.appController.powerController.onReport(monitor.serial, monitor.product, page, usage, data);
+                            App.appController.multiMonitorSyncController.onReport(monitor.serial, monitor.product, page, usage, data);
+                            break;
+                        }
                     }
                 }
-
-                // Exit runs only on the path where TryEnter succeeded, so the lock is released
-                // exactly once per successful entry.
-                System.Threading.Monitor.Exit(_lockObject);
+                finally
+                {
+                    // Exit runs only on the path where TryEnter succeeded, so the lock is released
+                    // exactly once per successful entry.
+                    System.Threading.Monitor.Exit(_lockObject);
+                }
             }
             else
             {
@@ -2599,8 +2608,8 @@ namespace ScreenInStyle.Controllers
 
             for (uint id = 0; id < monitorCount; id++)
             {
-                StringBuilder serialNumber = new StringBuilder();
-                StringBuilder productName = new StringBuilder();
+                StringBuilder serialNumber = new StringBuilder(64);
+                StringBuilder productName = new StringBuilder(64);
                 if (EmErrorMethods.EmSUCCEEDED(NativeMethods.EmCtrlGetSerialProduct(id, serialNumber, productName)))
                 {
                     string serial = serialNumber.ToString();
@@ -2633,7 +2642,7 @@ namespace ScreenInStyle.Controllers
                                         // default name.
                                         if (colorModeNameSize > 0)
                                         {
-                                            StringBuilder name = new StringBuilder();
+                                            StringBuilder name = new StringBuilder((int)colorModeNameSize);
                                             if (EmErrorMethods.EmSUCCEEDED(NativeMethods.EmCtrlGetFineContrastName(serial, product, colorModeId, name, colorModeNameSize)))
                                             {
                                                 colorMode.name = name.ToString();
@@ -2946,8 +2955,8 @@ namespace ScreenInStyle.Controllers
                             // are added, keyed by the application's port id.
                             foreach(NativeMethods.EmCtrlInputPort i in Enum.GetValues(typeof(NativeMethods.EmCtrlInputPort)))
                             {
-                                StringBuilder sb = new StringBuilder();
                                 uint size1 = 100;
+                                StringBuilder sb = new StringBuilder((int)size1);
                                 if (EmErrorMethods.EmSUCCEEDED(NativeMethods.EmCtrlGetPortName(serial, product, i, sb, ref size1)))
                                 {
                                     usbInputPorts.Add(convertInputPortToUsb(i), sb.ToString());
