@@ -116,13 +116,17 @@ namespace ScreenInStyle.Controllers
             // settings are being applied.
             lock (App.appController.monitorController.lockObject)
             {
-                if (_reports[ReportType.MyColorSetting] != null)
+                var pendingReport = _reports[ReportType.MyColorSetting];
+                if (pendingReport != null)
                 {
                     if (App.appController.settingController.myColorSettingConfig.isEnabled && App.appController.settingController.myColorSettingConfig.isAutoApply)
                     {
                         applyMyColorSettings(true);
                     }
-                    _reports[ReportType.MyColorSetting] = null;
+                    if (_reports[ReportType.MyColorSetting] == pendingReport)
+                    {
+                        _reports[ReportType.MyColorSetting] = null;
+                    }
                 }
             }
         }
@@ -372,17 +376,37 @@ namespace ScreenInStyle.Controllers
                             if (isAutoEcoView)
                             {
                                 // This call edits the brightness points of the shared config
-                                // object in place. Later monitors in the parallel loop therefore
-                                // see points already converted for another display.
-                                var myColorSettingConfigForAutoEcoView = convertAutoEcoViewSerttingsBrightness(myColorSettingConfig, monitor);
-                                if (myColorSettingConfigForAutoEcoView == null)
+                                // object in place, so the saved points are restored afterwards
+                                // under a lock, and other monitors always see the saved points.
+                                lock (myColorSettingConfig)
                                 {
-                                    App.appController.logController.logger.Error("failure to get autoEcoViewSettings.");
-                                }
-                                else
-                                {
-                                    var autoEcoViewSettingsForAutoEcoView = myColorSettingConfigForAutoEcoView.autoEcoViewSettings;
-                                    App.appController.monitorController.setAutoEcoViewDetailSettings(monitor.serial, monitor.product, autoEcoViewSettingsForAutoEcoView);
+                                    var savedPoints = myColorSettingConfig.autoEcoViewSettings;
+                                    var savedMaxPoint = savedPoints.maxPointBrightness;
+                                    var savedMinPoint = savedPoints.minPointBrightness;
+                                    var savedInflectionPoint = savedPoints.inflectionPointBrightness;
+                                    var savedBrightPoint = savedPoints.brightPointBrightness;
+                                    var savedDarkPoint = savedPoints.darkPointBrightness;
+                                    try
+                                    {
+                                        var myColorSettingConfigForAutoEcoView = convertAutoEcoViewSerttingsBrightness(myColorSettingConfig, monitor);
+                                        if (myColorSettingConfigForAutoEcoView == null)
+                                        {
+                                            App.appController.logController.logger.Error("failure to get autoEcoViewSettings.");
+                                        }
+                                        else
+                                        {
+                                            var autoEcoViewSettingsForAutoEcoView = myColorSettingConfigForAutoEcoView.autoEcoViewSettings;
+                                            App.appController.monitorController.setAutoEcoViewDetailSettings(monitor.serial, monitor.product, autoEcoViewSettingsForAutoEcoView);
+                                        }
+                                    }
+                                    finally
+                                    {
+                                        savedPoints.maxPointBrightness = savedMaxPoint;
+                                        savedPoints.minPointBrightness = savedMinPoint;
+                                        savedPoints.inflectionPointBrightness = savedInflectionPoint;
+                                        savedPoints.brightPointBrightness = savedBrightPoint;
+                                        savedPoints.darkPointBrightness = savedDarkPoint;
+                                    }
                                 }
                             }
                             if (autoEcoViewSettings != null)
