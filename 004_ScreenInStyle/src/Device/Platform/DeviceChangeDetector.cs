@@ -123,8 +123,10 @@ namespace ScreenInStyle.Device.Platform
 
             var matchRemoved = NativeMethods.CFDictionaryCreateMutableCopy(IntPtr.Zero, 0, match);
 
-            RegisterNotification(NativeMethods.kIOFirstMatchNotification, match, OnDeviceAdded, ref iterator_added_);
-            RegisterNotification(NativeMethods.kIOTerminatedNotification, matchRemoved, OnDeviceRemoved, ref iterator_removed_);
+            device_added_callback_ = OnDeviceAdded;
+            device_removed_callback_ = OnDeviceRemoved;
+            RegisterNotification(NativeMethods.kIOFirstMatchNotification, match, device_added_callback_, ref iterator_added_);
+            RegisterNotification(NativeMethods.kIOTerminatedNotification, matchRemoved, device_removed_callback_, ref iterator_removed_);
         }
 
         void UnregisterIONotifications()
@@ -229,6 +231,8 @@ namespace ScreenInStyle.Device.Platform
         Common.Mac.CFRunLoop? associated_run_loop_;
         uint iterator_added_ = 0;
         uint iterator_removed_ = 0;
+        NativeMethods.IOServiceMatchingCallback? device_added_callback_;
+        NativeMethods.IOServiceMatchingCallback? device_removed_callback_;
         NSObject? screen_change_handle;
 
         static class NativeMethods
