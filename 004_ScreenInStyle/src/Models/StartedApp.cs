@@ -34,7 +34,7 @@ namespace ScreenInStyle.Models
         /// <summary>
         /// Setting the icon always rebuilds iconBitmap, so iconBitmap is never null after
         /// construction. A null icon becomes a blank 1x1 bitmap. The HBITMAP handles created here
-        /// are not deleted in this code.
+        /// are deleted once the bitmap has been copied.
         /// </summary>
         public System.Drawing.Icon icon
         {
@@ -44,11 +44,27 @@ namespace ScreenInStyle.Models
                 _icon = value;
                 if (_icon != null)
                 {
-                    _iconBitmap = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(_icon.ToBitmap().GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                    _iconBitmap = ToBitmapSource(_icon.ToBitmap());
                 }
                 else
                 {
-                    _iconBitmap = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(new System.Drawing.Bitmap(1,1).GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                    _iconBitmap = ToBitmapSource(new System.Drawing.Bitmap(1,1));
+                }
+            }
+        }
+
+        private static BitmapSource ToBitmapSource(System.Drawing.Bitmap bitmap)
+        {
+            using (bitmap)
+            {
+                IntPtr hBitmap = bitmap.GetHbitmap();
+                try
+                {
+                    return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                }
+                finally
+                {
+                    Win32.NativeMethods.DeleteObject(hBitmap);
                 }
             }
         }
