@@ -35,7 +35,7 @@ namespace ScreenInStyle.MonitorManagement
             // AsOrdered does not keep index order.
             return Enumerable.Range(0, (int)size).AsParallel()
                 .Select(index => EMC.GetSerialProduct((uint)index))
-                .Select(x => (serial: x.Serial, product: x.Product));
+                .Select(x => (product: x.Product, serial: x.Serial));
         }
 
         /// <summary> １台のモニタ情報を収集する </summary>

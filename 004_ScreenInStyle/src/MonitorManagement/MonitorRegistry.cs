@@ -151,7 +151,7 @@ namespace ScreenInStyle.MonitorManagement
 				{
 					try
 					{
-						var (serial, product) = monitor_info;
+						var (product, serial) = monitor_info;
 						var screens = all_screens
 							.Where(x => x.EdidInfo.Serial == serial && x.EdidInfo.Product == product);
 						var capability = monitor_capability_.GetMonitorCapability(product, serial);
