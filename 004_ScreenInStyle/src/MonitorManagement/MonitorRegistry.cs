@@ -85,6 +85,13 @@ namespace ScreenInStyle.MonitorManagement
 		/// </summary>
 		public void RefreshScreens()
 		{
+			// After a failed detection AllMonitors is empty, so every screen would be added again
+			// as a new EDID-only monitor on each refresh.
+			if (!monitor_accessible_)
+			{
+				return;
+			}
+
 			var all_screens = monitor_data_collector_.AllScreens();
 
 			// 既存の画面を更新する
