@@ -43,7 +43,7 @@ namespace ScreenInStyle.MyColor
 
             // always return sorted by product, serial order
             return _monitorService.SupportedControllableMonitors
-                .OrderBy(x => x.DisplayProduct == myColorConfiguration?.Product && x.Serial == myColorConfiguration?.Serial ? 0 : 1) // set the selected item to first
+                .OrderBy(x => x.Product == myColorConfiguration?.Product && x.Serial == myColorConfiguration?.Serial ? 0 : 1) // set the selected item to first
                 .ThenBy(x => x.Product) // then sort by name
                 .ThenBy(x => x.Serial) // then sort by serial
                 .ToList();
