@@ -262,8 +262,12 @@ namespace ScreenInStyle.MyColor.Settings
             }
             else
             {
-                // autoEcoViewSettings is still null on the new config at this point, so this
-                // branch throws NullReferenceException when AutoEcoViewSetting is null.
+                // autoEcoViewSettings is still null on the new config at this point, so it is
+                // created here before its fields are cleared.
+                if(config.autoEcoViewSettings is null)
+                {
+                    config.autoEcoViewSettings = new ScreenInStyle.Models.AutoEcoViewSettings();
+                }
                 config.autoEcoViewSettings.isAutoEcoViewEnabled = null;
                 config.autoEcoViewSettings.autoEcoViewType = ScreenInStyle.Models.AutoEcoViewSettings.AutoEcoViewType.TYPE_UNKNOWN;
             }
