@@ -8,6 +8,6 @@ public class Program
     static void Main(string[] args)
     {
         // Starts the UIKit run loop with AppDelegate; it does not return while the app runs.
-        _ = UIApplication.Main(args, null, typeof(AppDelegate));
+        UIApplication.Main(args, null, typeof(AppDelegate));
     }
 }

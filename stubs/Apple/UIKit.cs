@@ -44,7 +44,7 @@ public class UIApplication : UIResponder
     /// (Application.Quit(), Ctrl+C or SIGTERM). The delegate then gets WillTerminate and the
     /// process exits with 0.
     /// </summary>
-    public static int Main(string[]? args, string? principalClassName, Type? delegateType)
+    public static void Main(string[]? args, string? principalClassName, Type? delegateType)
     {
         var loop = CFRunLoop.Main;
         DispatcherProvider.SetCurrent(new MainLoopDispatcherProvider(loop));
@@ -82,7 +82,6 @@ public class UIApplication : UIResponder
         loop.Run();
 
         Environment.Exit(0);
-        return 0;
     }
 
     /// <summary>
