@@ -638,11 +638,20 @@ internal class FirmwareUpdateController : IFirmwareUpdateService
 
     private void ReinitializeRuntimeStates()
     {
-        lock (_lock)
+        // Takes the evaluation slot so no evaluation reads the runtime states while they are rebuilt.
+        SpinWait.SpinUntil(() => Interlocked.CompareExchange(ref _evaluationInProgress, 1, 0) == 0);
+        try
         {
-            _runtimeStates.Clear();
+            lock (_lock)
+            {
+                _runtimeStates.Clear();
+            }
+            InitializeRuntimeStates();
         }
-        InitializeRuntimeStates();
+        finally
+        {
+            Volatile.Write(ref _evaluationInProgress, 0);
+        }
     }
 
     private void ClearStaleUpdateCandidates()
