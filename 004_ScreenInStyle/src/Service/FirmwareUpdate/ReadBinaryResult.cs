@@ -7,6 +7,6 @@ namespace ScreenInStyle.Service.FirmwareUpdate
     /// </summary>
     internal record ReadBinaryResult(
         ReadStatus Status,
-        Stream Stream = null,
-        long? Length = null);
+        Stream Stream,
+        long? Length);
 }

@@ -5,6 +5,6 @@ namespace ScreenInStyle.Service.FirmwareUpdate
     /// </summary>
     internal record ReadTextResult(
         ReadStatus Status,
-        string Text = null,
-        long? Length = null);
+        string Text,
+        long? Length);
 }

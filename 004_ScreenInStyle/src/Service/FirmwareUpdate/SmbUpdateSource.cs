@@ -57,13 +57,13 @@ namespace ScreenInStyle.Service.FirmwareUpdate
             }
             catch (OperationCanceledException)
             {
-                return new ReadTextResult(ReadStatus.Timeout);
+                return new ReadTextResult(ReadStatus.Timeout, null, 0);
             }
             catch (Exception ex)
             {
                 var status = MapException(ex);
                 LogFailureIfNeeded($"ReadTextAsync failed: {Path.GetFileName(relativePath)}", status, ex);
-                return new ReadTextResult(status);
+                return new ReadTextResult(status, null, 0);
             }
         }
 
@@ -92,7 +92,7 @@ namespace ScreenInStyle.Service.FirmwareUpdate
             {
                 var status = MapException(ex);
                 LogFailureIfNeeded($"OpenReadAsync failed: {Path.GetFileName(relativePath)}", status, ex);
-                return Task.FromResult(new ReadBinaryResult(status));
+                return Task.FromResult(new ReadBinaryResult(status, null, 0));
             }
         }
 
