@@ -131,8 +131,8 @@ public partial class SisNumericalUpDown : ContentView
     {
         if (decimal.TryParse(ValueTextBox.GetValue(Entry.TextProperty).ToString(), out var value))
         {
-            // The parsed text is floored, so 2.7 is stored as 2 and -2.5 as -3.
-            Value = Math.Floor(value);
+            // Without DecimalPlaces the parsed text is floored, so 2.7 is stored as 2 and -2.5 as -3.
+            Value = DecimalPlaces ? value : Math.Floor(value);
         }
         else
         {
