@@ -359,7 +359,7 @@ public partial class ColorAdjustPageViewModel : ObservableObject, IQueryAttribut
         // Saving is skipped when nothing differs from the baseline or when USB has failed.
         if (IsUsbAvailable && HasChanges())
         {
-            await Task.Run(() => monitor_?.Save(SaveParameter.ColorAndSETUP));
+            await HandleCommunicationErrorAsync(() => monitor_?.Save(SaveParameter.ColorAndSETUP));
         }
     }
 
@@ -432,8 +432,12 @@ public partial class ColorAdjustPageViewModel : ObservableObject, IQueryAttribut
         {
             // Changing the temperature changes the monitor's gain, so it is read back to keep the
             // colour map in step.
-            GainData.CurrentGain = monitor_?.Gain;
-            GainNumericAdjustable = GainData.IsAdjustableRange;
+            var gain = monitor_?.Gain;
+            dispatcher_.Dispatch(() =>
+            {
+                GainData.CurrentGain = gain;
+                GainNumericAdjustable = GainData.IsAdjustableRange;
+            });
         });
     }
 
