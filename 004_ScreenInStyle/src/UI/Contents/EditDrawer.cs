@@ -12,11 +12,11 @@ namespace ScreenInStyle.UI.Contents
         /// <summary>画面分割レイアウトのObservableオブジェクト</summary>
         public static readonly BindableProperty LayoutProperty = BindableProperty.Create(nameof(Layout), typeof(ILayout), typeof(EditDrawer), defaultValue: default(ILayout), defaultBindingMode: BindingMode.OneWay, propertyChanged: OnLayoutChanged);
         /// <summary>枠線の太さのObservableオブジェクト</summary>
-        public static readonly BindableProperty FrameThicknessProperty = BindableProperty.Create(nameof(FrameThickness), typeof(float), typeof(EditDrawer), defaultValue: null, defaultBindingMode: BindingMode.OneWay);
+        public static readonly BindableProperty FrameThicknessProperty = BindableProperty.Create(nameof(FrameThickness), typeof(float), typeof(EditDrawer), defaultValue: null, defaultBindingMode: BindingMode.OneWay, propertyChanged: OnLayoutChanged);
         /// <summary>区分線の太さのObservableオブジェクト</summary>
-        public static readonly BindableProperty SeparatorThicknessProperty = BindableProperty.Create(nameof(SeparatorThickness), typeof(float), typeof(EditDrawer), defaultValue: null, defaultBindingMode: BindingMode.OneWay);
+        public static readonly BindableProperty SeparatorThicknessProperty = BindableProperty.Create(nameof(SeparatorThickness), typeof(float), typeof(EditDrawer), defaultValue: null, defaultBindingMode: BindingMode.OneWay, propertyChanged: OnLayoutChanged);
         /// <summary>線の色のObservableオブジェクト</summary>
-        public static readonly BindableProperty LineColorProperty = BindableProperty.Create(nameof(LineColor), typeof(Color), typeof(EditDrawer), defaultValue: null, defaultBindingMode: BindingMode.OneWay);
+        public static readonly BindableProperty LineColorProperty = BindableProperty.Create(nameof(LineColor), typeof(Color), typeof(EditDrawer), defaultValue: null, defaultBindingMode: BindingMode.OneWay, propertyChanged: OnLayoutChanged);
 
         /// <summary>
         /// ドローワー
@@ -99,8 +99,8 @@ namespace ScreenInStyle.UI.Contents
         /// </summary>
         private void UpdateIcon()
         {
-            // Thickness and colour are copied only here, so changing them without changing the
-            // layout leaves the drawing on the old values.
+            // Thickness and colour are copied only here, which runs whenever the layout, a
+            // thickness or the colour changes.
             drawer_.SetLayout(Layout,  FrameThickness, SeparatorThickness, LineColor);
             Invalidate();
         }
