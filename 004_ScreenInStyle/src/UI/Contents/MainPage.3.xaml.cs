@@ -59,7 +59,7 @@ public partial class MainPageViewModel : DisposableObservableObject, IMainPageVi
     /// <summary>
     /// True if new update is available
     /// </summary>
-    [ObservableProperty]
+    [ObservableProperty, NotifyCanExecuteChangedFor(nameof(StartUpdateWizardCommand))]
     private bool newUpdateIsAvailable;
 
     /// <summary>
@@ -189,7 +189,7 @@ public partial class MainPageViewModel : DisposableObservableObject, IMainPageVi
 
         // AutoEcoView
         MultiMonitorSyncSettings settings = app_settings_service_.Settings.MultiMonitorSync;
-        int counter = Monitors.Count(x => x.AEVCondition.GetValueOrDefault() == Condition.On);
+        int counter = await dispatcher_.DispatchAsync(() => Monitors.Count(x => x.AEVCondition.GetValueOrDefault() == Condition.On));
 
         // With sync on, 0 monitors On shows "not found", 1 shows neither warning, and 3 shows
         // "colliding". With sync off, both warnings are cleared.
