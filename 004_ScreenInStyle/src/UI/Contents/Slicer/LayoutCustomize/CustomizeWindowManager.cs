@@ -136,6 +136,10 @@ public class CustomizeWindowManager
     {
         // Windows are closed before the layout is read, so the view is already closed when
         // GetLayout runs and the handlers of Done see no open windows.
+        if ( instruction_window_ != null )
+        {
+            instruction_window_.Stopped -= OnEditCanceled;
+        }
         CloseWindows();
         var layout = layout_holder_?.GetLayout();
         if ( layout != null )
@@ -153,6 +157,10 @@ public class CustomizeWindowManager
     /// </summary>
     private void OnEditCanceled(object? sender, EventArgs args)
     {
+        if ( instruction_window_ != null )
+        {
+            instruction_window_.Stopped -= OnEditCanceled;
+        }
         CloseWindows();
         Canceled?.Invoke( this, EventArgs.Empty );
     }
