@@ -23,8 +23,8 @@ class NSMenu
     
     public NSMenu()
     {
-        obj_ = Runtime.GetNSObject(ObjCHelper.IntPtr_Send(
-            Class.GetHandle("NSMenu"), "alloc"));
+        obj_ = Runtime.GetNSObject(ObjCHelper.IntPtr_Send(ObjCHelper.IntPtr_Send(
+            Class.GetHandle("NSMenu"), "alloc"), "init"));
         
         // With auto-enabling off, an item's enabled state is whatever its Enabled setter last
         // sent.
@@ -64,14 +64,14 @@ class NSMenuItem : NSObject
         obj_ = Runtime.GetNSObject(ObjCHelper.IntPtr_Send(
             Class.GetHandle("NSMenuItem"), "alloc"));
         
-        // The target is this managed object, so the OnClicked: export below receives the item's
-        // action.
-        ObjCHelper.Void_Send(obj_.Handle, "setTarget:", base.Handle);
-        
         ObjCHelper.IntPtr_Send(obj_.Handle, "initWithTitle:action:keyEquivalent:",
             new NSString(title).Handle,
             new Selector("OnClicked:").Handle,
             new NSString(key_equivalent).Handle);
+        
+        // The target is this managed object, so the OnClicked: export below receives the item's
+        // action.
+        ObjCHelper.Void_Send(obj_.Handle, "setTarget:", base.Handle);
     }
 
     private NSMenuItem(NSObject item)
