@@ -121,6 +121,18 @@ public partial class MPULocatorWindow : Window
             this.Dispatcher.BeginInvoke(new Action(async () =>
             {
                 this.Show();
+                // Loaded is raised after Show returns, so wait for it before the first OnShown.
+                if (!this.MPULocatorOverlayHost.IsLoaded)
+                {
+                    var loaded = new TaskCompletionSource<bool>();
+                    void OnOverlayLoaded(object s, RoutedEventArgs args)
+                    {
+                        this.MPULocatorOverlayHost.Loaded -= OnOverlayLoaded;
+                        loaded.TrySetResult(true);
+                    }
+                    this.MPULocatorOverlayHost.Loaded += OnOverlayLoaded;
+                    await loaded.Task;
+                }
                 await this.MPULocatorOverlayHost.OnShown();
             }), System.Windows.Threading.DispatcherPriority.Render);
         }
