@@ -122,7 +122,7 @@ namespace ScreenInStyle.Views.Slicer
 
         public void HidePreview()
         {
-            if (!IsVisible)
+            if (!Dispatcher.Invoke(() => IsVisible))
             {
                 return;
             }

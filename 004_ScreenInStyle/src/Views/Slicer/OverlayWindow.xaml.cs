@@ -87,7 +87,7 @@ namespace ScreenInStyle.Views.Slicer
 
         public void HidePreview()
         {
-            if (!IsVisible)
+            if (!Dispatcher.Invoke(() => IsVisible))
             {
                 return;
             }
