@@ -402,7 +402,7 @@ namespace ScreenInStyle.Controllers
                     // Polling fires when a one-shot was requested or when the interval has
                     // elapsed; DateTime ticks are 100 ns, so 10*1000*1000 ticks is one second and
                     // the default interval of 120 means 1,200,000,000 ticks, two minutes.
-                    if (_oneShot || ((DateTime.Now.Ticks - _previousSendDateTime) >= (10L * 1000 * 1000) * _interval))
+                    if (_oneShot || ((DateTime.Now.Ticks - _previousSendDateTime) >= TimeSpan.TicksPerSecond * _interval))
                     {
                         App.appController.logController.logger.Debug("doWork Polling: " + _oneShot.ToString() + ", " + (DateTime.Now.Ticks - _previousSendDateTime).ToString());
 
