@@ -3,7 +3,7 @@ namespace ScreenInStyleCommon.MonitorManagement;
 /// <summary>
 /// モニターを表すインターフェースです
 /// </summary>
-public interface IMonitor
+public partial interface IMonitor
 {
     /// <summary>
     /// モニターの製品名を取得します

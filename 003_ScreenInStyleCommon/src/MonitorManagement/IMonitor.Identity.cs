@@ -5,11 +5,8 @@ namespace ScreenInStyleCommon.MonitorManagement;
 /// <summary>
 /// Display-only names are excluded from JSON; identity is persisted through Serial and Product.
 /// </summary>
-public interface IMonitor
+public partial interface IMonitor
 {
-    string Serial { get; }
-    string Product { get; }
-
     [JsonIgnore]
     string DisplayProduct { get; }
 
