@@ -125,6 +125,8 @@ public class CustomizeWindowManager
 
         if ( instruction_window_ != null )
         {
+            // Closing raises Stopped; it must not report a cancellation once editing has ended.
+            instruction_window_.Stopped -= OnEditCanceled;
             window_service_.CloseWindow( instruction_window_ );
         }
     }
@@ -136,10 +138,6 @@ public class CustomizeWindowManager
     {
         // Windows are closed before the layout is read, so the view is already closed when
         // GetLayout runs and the handlers of Done see no open windows.
-        if ( instruction_window_ != null )
-        {
-            instruction_window_.Stopped -= OnEditCanceled;
-        }
         CloseWindows();
         var layout = layout_holder_?.GetLayout();
         if ( layout != null )
@@ -157,10 +155,6 @@ public class CustomizeWindowManager
     /// </summary>
     private void OnEditCanceled(object? sender, EventArgs args)
     {
-        if ( instruction_window_ != null )
-        {
-            instruction_window_.Stopped -= OnEditCanceled;
-        }
         CloseWindows();
         Canceled?.Invoke( this, EventArgs.Empty );
     }
