@@ -1752,8 +1752,8 @@ namespace ScreenInStyle.Controllers
             if (NativeMethods.EmCtrlSupportedGamma(serial, product))
             {
                 uint num = 0;
-                // Enumeration ends only on EM_NO_MORE_DATA. Other errors are logged and the index
-                // moves on, so one bad entry does not cut the list short.
+                // Enumeration ends on EM_NO_MORE_DATA. Any other error is logged and also ends it,
+                // since a monitor lost mid-read answers every later index with an error too.
                 do
                 {
                     double value = 0;
@@ -1778,6 +1778,7 @@ namespace ScreenInStyle.Controllers
                     else
                     {
                         App.appController.logController.logger.Error("0");
+                        break;
                     }
                     num++;
                 }
